@@ -1,0 +1,142 @@
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Windows;
+using System.Windows.Data;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Serilog;
+using ZalveLix.Models;
+using WatsonWebsocket;
+
+namespace ZalveLix.ViewModels.CloudPhone;
+
+public partial class MultiWinMonitorViewModel : ViewModelBase
+{
+    [ObservableProperty]
+    private bool isNoTips;
+
+    [ObservableProperty]
+    private bool isNoTipsPopup;
+
+    [ObservableProperty]
+    private bool isMultiPopup;
+
+    [ObservableProperty]
+    private bool isOrderPopup;
+
+    [ObservableProperty]
+    private bool isMoveGroupPopup;
+
+    [ObservableProperty]
+    private bool isSingleDevicePopup;
+
+    [ObservableProperty]
+    private FrameworkElement? orderTargetPopup;
+
+    [ObservableProperty]
+    private FrameworkElement? singleDeviceTargetPopup;
+
+    [ObservableProperty]
+    private FrameworkElement? moveGroupTargetPopup;
+
+    [ObservableProperty]
+    private GridLength groupPanelWidth;
+
+    [ObservableProperty]
+    private double groupPanelAngle;
+
+    [ObservableProperty]
+    private PhoneItemViewModel? popupViewModel;
+
+    [ObservableProperty]
+    private int selectedItemCount;
+
+    [ObservableProperty]
+    private double groupVerticalOffset;
+
+    [ObservableProperty]
+    private double groupHorizontalOffset;
+
+    /// <summary>
+    /// 虚拟项目的宽度
+    /// </summary>
+    [ObservableProperty]
+    private double virItemWidth;
+    
+    /// <summary>
+    /// 虚拟项目的高度
+    /// </summary>
+    [ObservableProperty]
+    private double virItemHeight;
+
+    [ObservableProperty]
+    private ObservableCollection<PhoneItemViewModel> phoneList;
+
+    [ObservableProperty]
+    private ObservableCollection<MultiWinMonitorGroupViewModel> phoneGroupList;
+
+    [ObservableProperty]
+    private ObservableCollection<MachineMonitorItemViewModel> phoneItemList;
+
+    [ObservableProperty]
+    private ObservableCollection<PhoneItemViewModel> searchPhoneList;
+
+    [ObservableProperty]
+    private ListCollectionView phoneAllView;
+
+    [ObservableProperty]
+    private ListCollectionView phoneMonitorItemView;
+
+    /// <summary>
+    /// 搜索文本更改
+    /// </summary>
+    partial void OnSearchTextChanged(string? value)
+    {
+        // Runs after every change of the text, and null is passed on unchanged.
+        Search(value);
+    }
+
+    /// <summary>
+    /// Static, so every instance of this view model shares one queue. The concurrent queue lets
+    /// different threads add and take commands.
+    /// </summary>
+    private static readonly ConcurrentQueue<string> Commands = [];
+
+    private class ConnectionState
+    {
+        public string Link { get; set; } = "";
+
+        public WatsonWsClient? Client { get; set; }
+
+        public bool IsConnected { get; set; }
+
+        public int RetryCount { get; set; }
+
+        public bool IsConnecting { get; set; }
+    }
+
+    /// <summary>
+    /// 更新排序配置
+    /// </summary>
+    private async void SaveGroupOrder()
+    {
+        // This method is async void, so nothing awaits it. Any failure from the write is caught
+        // and logged here instead of escaping to the caller.
+        try
+        {
+            // Each group's index is its current position in PhoneGroupList, so three groups save
+            // indices 0, 1 and 2. The file is rewritten whole on every save.
+            var orderData = PhoneGroupList
+                .Select((group, index) => new GroupOrderData(group.GroupId, index))
+                .ToList();
+            await File.WriteAllTextAsync(
+                Path.Combine(V.UserDataDir, "group_order.json"),
+                orderData.Json()
+            );
+        }
+        catch (Exception e)
+        {
+            Log.Error(e, "OnDropChanged");
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+using ZalveLix.ViewModels.CloudPhone;
+
+namespace ZalveLix.Views.CloudPhone
+{   public partial class TransferRecodDetilsView : UserControl
+    {      
+        public TransferRecodDetilsView(TransferRecodDetilsViewModel vm)
+        {
+            // The view model receives this view before the data context is set.
+            vm.View = this;
+            DataContext = vm;
+            InitializeComponent();
+        }
+ }
+}
