@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using ZalveLix.Business;
-using ZalveLix.Business.EventModels;
 using ZalveLix.Enums;
 using ZalveLix.Foundation;
 using ZalveLix.Models;

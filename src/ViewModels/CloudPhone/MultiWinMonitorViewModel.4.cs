@@ -4,7 +4,6 @@ using System.Net.Security;
 using System.Net.WebSockets;
 using System.Windows;
 using System.Windows.Threading;
-using Flurl.Http;
 using Serilog;
 using ZalveLix.Business;
 using ZalveLix.Enums;
@@ -12,7 +11,6 @@ using ZalveLix.Extensions;
 using ZalveLix.Foundation;
 using ZalveLix.Foundation.Controls;
 using ZalveLix.Models;
-using ZalveLix.Models.Providers;
 using ZalveLix.WindowViews;
 using ZalveLix.Views.CloudPhone;
 using ZalveLix.Views;
@@ -570,7 +568,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
     /// stream of commands delays reconnect attempts. The finally block always disposes the clients
     /// and stops the session, including after an exception.
     /// </summary>
-    public async void LoopSendWsCommandAsync(MultiControlModel model)
+    public async Task LoopSendWsCommandAsync(MultiControlModel model)
     {
         // The field is replaced on every call, so a loop that is still running keeps its own
         // dictionary through its parameter, while the field points at the newest one.

@@ -1,8 +1,5 @@
-using ZalveLix.Commands;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using GongSolutions.Wpf.DragDrop;
-using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -13,12 +10,8 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using ZalveLix.Model;
 using ZalveLix.Foundation;
-using ZalveLix.Model.CloudPhone;
-using ZalveLix.Services;
 using ZalveLix.Views;
-using ZalveLix.Views.WinUI;
 using Button = System.Windows.Controls.Button;
 using MessageBox = System.Windows.MessageBox;
 using static System.Net.Mime.MediaTypeNames;
@@ -26,17 +19,10 @@ using System.Text.Json.Nodes;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 using System.Drawing;
-using AngleSharp.Common;
 using System.Drawing.Drawing2D;
 using Image = System.Windows.Controls.Image;
-using static ZalveLix.Services.PhoneMgrApi;
-using static ZalveLix.Foundation.VDataStore;
 using ZalveLix.Controls;
 using System.Dynamic;
-using ZalveLix.Module;
-using ZalveLix.Foundation.MemoryDB;
-using JsonExtends = ZalveLix.Foundation.JsonExtends;
-using ZalveLix.Module.Network;
 using Serilog;
 
 namespace ZalveLix.ViewModels.CloudPhone
@@ -48,7 +34,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             //接收消息事件（字符串和二进制）
             client.MessageReceived += (_, e) =>
             {
-                if (e.MessageType == WatsonWebsocket.WebSocketMessageType.Text)
+                if (e.MessageType == System.Net.WebSockets.WebSocketMessageType.Text)
                 {
                     string msg = Encoding.UTF8.GetString(e.Data);
                     try
@@ -176,11 +162,11 @@ namespace ZalveLix.ViewModels.CloudPhone
             // landscape and 124×220 in portrait, with the screenshot reduced from 160 to 80.
             var size = viewMode switch
             {
-                "小视图" when screenDirection != ScreenDirection.vertical => (Width: 220, Height: 124, Radius: 12, TipSize: 30,   SpecSize: 20, ScreenshotSize: 160),//横屏
-                "中视图" when screenDirection != ScreenDirection.vertical => (Width: 295, Height: 166, Radius: 12, TipSize: 35,   SpecSize: 25, ScreenshotSize: 160),//横屏
+                "小视图" when screenDirection != VScreenDirection.Vertical => (Width: 220, Height: 124, Radius: 12, TipSize: 30,   SpecSize: 20, ScreenshotSize: 160),//横屏
+                "中视图" when screenDirection != VScreenDirection.Vertical => (Width: 295, Height: 166, Radius: 12, TipSize: 35,   SpecSize: 25, ScreenshotSize: 160),//横屏
                 "小视图" => (Width: 124, Height: 220, Radius: 12, TipSize: 30,   SpecSize: 20, ScreenshotSize: 80),//竖屏
                 "中视图" => (Width: 166, Height: 295, Radius: 12, TipSize: 35,   SpecSize: 25, ScreenshotSize: 160),//竖屏
-                  _ when screenDirection != ScreenDirection.vertical => (Width: 356, Height: 200, Radius: 12, TipSize: 40,   SpecSize: 30, ScreenshotSize: 160),//横屏
+                  _ when screenDirection != VScreenDirection.Vertical => (Width: 356, Height: 200, Radius: 12, TipSize: 40,   SpecSize: 30, ScreenshotSize: 160),//横屏
                   _ => (Width: 200, Height: 356, Radius: 12, TipSize: 40,   SpecSize: 30, ScreenshotSize: 160),//竖屏
             };
             // Integer literals are widened to double for the returned sizes.

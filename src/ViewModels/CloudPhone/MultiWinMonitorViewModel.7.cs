@@ -1,11 +1,7 @@
-using Flurl.Http;
-using GongSolutions.Wpf.DragDrop;
 using ZalveLix.Business;
 using ZalveLix.Controls;
 using ZalveLix.Extensions;
-using ZalveLix.Native;
 using ZalveLix.Models;
-using ZalveLix.Models.WsCmd;
 using ZalveLix.Views;
 using Serilog;
 using System;
@@ -41,23 +37,23 @@ namespace ZalveLix.ViewModels.CloudPhone
                 RawVMList.Remove(item);
             }
 
-            // Guards against a group id appearing more than once in groupList; each group is
+            // Guards against a group id appearing more than once in PhoneGroupList; each group is
             // reconciled only once.
             var processedIds = new HashSet<int>();
 
-            foreach (var g in groupList.Where(g => !processedIds.Contains(g.id)).ToList())
+            foreach (var g in PhoneGroupList.Where(g => !processedIds.Contains(g.GroupId)).ToList())
             {
-                if (g.Phone is null)
+                if (g.Source is null)
                 {
                     continue;
                 }
 
                 // ToDictionary throws if a group holds the same device id twice.
-                var groupDic = g.Phone.ToDictionary(x => x.Phone.id);
+                var groupDic = g.Source.ToDictionary(x => x.Phone.id);
 
-                foreach (var item in g.Phone.Where(item => !ids.Contains(item.Phone.id)).ToList())
+                foreach (var item in g.Source.Where(item => !ids.Contains(item.Phone.id)).ToList())
                 {
-                    g.Phone.Remove(item);
+                    g.Source.Remove(item);
                 }
 
                 // The lambda is async void, so ForEach does not wait for Refresh; the group
@@ -108,19 +104,20 @@ namespace ZalveLix.ViewModels.CloudPhone
                 // Wraps the single group's list so SetOrderData receives the same shape it gets
                 // elsewhere, keyed by group id.
                 var map = new Dictionary<int, List<PhoneItemViewModel>>();
-                map[g.id] = g.Phone;
+                map[g.GroupId] = g.Source;
                 g.SetOrderData(map);
 
-                processedIds.Add(g.id);
+                processedIds.Add(g.GroupId);
             }
 
             // Group items whose id no device references any more are removed, so an empty list
             // removes every group item.
             var dic = list.Select(x => x.groupId).Distinct().ToHashSet();
 
-            foreach (var item in groupItemList.Where(item => !dic.Contains(item.GroupId)).ToList())
+            foreach (var item in PhoneGroupList.Where(item => !dic.Contains(item.GroupId)).ToList())
             {
-                groupItemList.Remove(item);
+                PhoneGroupList.Remove(item);
+                groupItemMap.Remove(item.GroupId);
             }
 
             // Forces the grid's default view to re-sort and re-filter after the in-place changes.
@@ -145,23 +142,23 @@ namespace ZalveLix.ViewModels.CloudPhone
 
             foreach (var orderData in l)
             {
-                // First throws if the order data names a group that groupList does not contain.
-                var g = groupList.First(g => g.id == orderData.GroupId);
+                // First throws if the order data names a group that PhoneGroupList does not contain.
+                var g = PhoneGroupList.First(g => g.GroupId == orderData.GroupId);
 
                 // Order is applied before the null check, so a group with no phone list still
                 // receives its order.
                 g.SetOrderData(orderData);
 
-                if (g.Phone is null)
+                if (g.Source is null)
                 {
                     continue;
                 }
 
-                var groupDic = g.Phone.ToDictionary(x => x.Phone.id);
+                var groupDic = g.Source.ToDictionary(x => x.Phone.id);
 
-                foreach (var item in g.Phone.Where(item => !ids.Contains(item.Phone.id)).ToList())
+                foreach (var item in g.Source.Where(item => !ids.Contains(item.Phone.id)).ToList())
                 {
-                    g.Phone.Remove(item);
+                    g.Source.Remove(item);
                 }
 
                 foreach (var x in orderData.PhoneList)
@@ -212,9 +209,10 @@ namespace ZalveLix.ViewModels.CloudPhone
             var dic = l.Select(x => x.GroupId)
                        .ToHashSet();
 
-            foreach (var item in groupItemList.Where(item => !dic.Contains(item.GroupId)).ToList())
+            foreach (var item in PhoneGroupList.Where(item => !dic.Contains(item.GroupId)).ToList())
             {
-                groupItemList.Remove(item);
+                PhoneGroupList.Remove(item);
+                groupItemMap.Remove(item.GroupId);
             }
 
             CollectionViewSource.GetDefaultView(PhoneItemList).Refresh();

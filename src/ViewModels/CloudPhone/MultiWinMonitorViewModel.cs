@@ -466,6 +466,6 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
             groupVM.GroupView.Refresh();
         }
         PhoneAllView.Refresh();
-        ShowItems(null);
+        ShowItems();
     }
 }

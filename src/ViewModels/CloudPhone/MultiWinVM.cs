@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Newtonsoft.Json;
 using Serilog;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
@@ -144,7 +143,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// 设备列表vm对象
         /// </summary>
         [ObservableProperty]
-        private PhoneItemViewModel popupViewModel;
+        private PhoneItemViewModel? popupViewModel;
 
         /// <summary>
         /// 设备列表 选择项数量
@@ -306,19 +305,19 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// 排序弹窗目标元素
         /// </summary>
         [ObservableProperty]
-        private FrameworkElement orderTargetPopup;
+        private FrameworkElement? orderTargetPopup;
 
         /// <summary>
         /// 单设备操作弹窗目标元素
         /// </summary>
         [ObservableProperty]
-        private FrameworkElement singleDeviceTargetPopup;
+        private FrameworkElement? singleDeviceTargetPopup;
 
         /// <summary>
         /// 移动分组弹窗目标元素
         /// </summary>
         [ObservableProperty]
-        private FrameworkElement moveGroupTargetPopup;
+        private FrameworkElement? moveGroupTargetPopup;
 
         /// <summary>
         /// 云机列表分组滑动面板宽度

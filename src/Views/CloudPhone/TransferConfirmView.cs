@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ZalveLix.Foundation;
-using ZalveLix.Foundation.Business;
 using ZalveLix.ViewModels;
 using ZalveLix.ViewModels.CloudPhone;
 

@@ -1,0 +1,10 @@
+namespace ZalveLix.Entity
+{
+    /// <summary>
+    /// The user's profile as the phone-number window shows it.
+    /// </summary>
+    public class PersonalInfoModel
+    {
+        public string phoneNumber { get; set; } = "";
+    }
+}

@@ -1,0 +1,8 @@
+// SKELETON (monitor helper replaces)
+namespace ZalveLix.ViewModels.CloudPhone
+{
+    public class DropHandler
+    {
+        public DropHandler(MultiWinMonitorViewModel vm) { }
+    }
+}

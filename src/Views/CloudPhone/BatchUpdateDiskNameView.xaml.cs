@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using ZalveLix.ViewModels.CloudPhone;
+
+namespace ZalveLix.Views.CloudPhone
+{
+    public partial class BatchUpdateDiskNameView : UserControl
+    {
+        public BatchUpdateDiskNameView(BatchUpdateDiskNameViewModel vm)
+        {
+            DataContext = vm;
+            vm.View = this;
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using ZalveLix.ViewModels.CloudPhone;
+
+namespace ZalveLix.Views.CloudPhone
+{
+    public partial class CloudPhoneAppOperateView : UserControl
+    {
+        public CloudPhoneAppOperateView(CloudPhoneAppOperateViewModel vm)
+        {
+            DataContext = vm;
+            vm.View = this;
+            InitializeComponent();
+        }
+    }
+}
