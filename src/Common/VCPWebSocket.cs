@@ -3,8 +3,6 @@ using System;
 using System.Net.WebSockets;
 using System.Resources;
 using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Media.Converters;
 using WatsonWebsocket;
 
 namespace ZalveLix.Common

@@ -106,7 +106,11 @@ public class WatsonWsClient : IDisposable
                     message.Write(buffer, 0, result.Count);
                 } while (!result.EndOfMessage);
 
-                if (result.MessageType == WebSocketMessageType.Close) break;
+                if (result.MessageType == WebSocketMessageType.Close)
+                {
+                    await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ConfigureAwait(false);
+                    break;
+                }
                 MessageReceived?.Invoke(this, new MessageReceivedEventArgs(message.ToArray(), result.MessageType));
             }
         }
