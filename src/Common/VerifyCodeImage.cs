@@ -36,7 +36,7 @@ namespace ZalveLix.Common
                                         FontStretch.FromOpenTypeStretch(5));
             for (int i = 0; i < 4; i++)
             {
-                var item = coderule.Substring(RandomNumberGenerator.GetInt32(0, coderule.Length - 1), 1);
+                var item = coderule.Substring(RandomNumberGenerator.GetInt32(coderule.Length), 1);
                 code_sb.Append(item);
                 var ft = new FormattedText(item,
                                            System.Globalization.CultureInfo.CurrentCulture,
