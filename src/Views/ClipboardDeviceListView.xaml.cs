@@ -6,11 +6,15 @@ namespace ZalveLix.Views
 {
     public partial class ClipboardDeviceListView : UserControl
     {
+        public ClipboardDeviceListViewModel ViewModel { get; }
+
         public ClipboardDeviceListView(ClipboardDeviceListViewModel vm)
         {
-            DataContext = vm;
+            DataContext = ViewModel = vm;
             vm.View = this;
             InitializeComponent();
         }
+
+        private void Close_Click(object sender, RoutedEventArgs e) => ViewModel.Close();
     }
 }
