@@ -6,11 +6,17 @@ namespace ZalveLix.Views.CloudPhone
 {
     public partial class BatchStopView : UserControl
     {
+        private BatchStopViewModel VM => (BatchStopViewModel)DataContext;
+
         public BatchStopView(BatchStopViewModel vm)
         {
             DataContext = vm;
             vm.View = this;
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e) => VM.Ok();
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => VM.Cancel();
     }
 }

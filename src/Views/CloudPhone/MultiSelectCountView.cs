@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using ZalveLix.ViewModels.CloudPhone;
+using ZalveLix.WindowViews;
 
 namespace ZalveLix.Views.CloudPhone
 {
@@ -8,5 +11,18 @@ namespace ZalveLix.Views.CloudPhone
         {
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e)
+        {
+            if (!TxtCount.Text.IsNumber() || !int.TryParse(TxtCount.Text, out var count))
+            {
+                VToastBox.Show(this.Get()!, "请输入数字", 60, 170);
+                return;
+            }
+            MultiWinMonitorViewModel.Self.MultiSelect(count);
+            this.Get()!.DialogResult = true;
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => this.Get()?.Close();
     }
 }

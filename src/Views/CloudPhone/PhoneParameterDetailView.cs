@@ -16,5 +16,9 @@ namespace ZalveLix.Views.CloudPhone
             vm.View = this;
             InitializeComponent();
         }
+
+        private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e) => ViewModel.Loaded();
+
+        private void Close_Click(object sender, System.Windows.RoutedEventArgs e) => ViewModel.Close();
     }
 }

@@ -36,5 +36,9 @@ namespace ZalveLix.Views.CloudPhone
             ViewModel.m.executeType = 4;
             ViewModel.Ok();
         }
+
+        private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e) => ViewModel.Loaded();
+
+        private void Close_Click(object sender, System.Windows.RoutedEventArgs e) => ViewModel.Cancel();
     }
 }

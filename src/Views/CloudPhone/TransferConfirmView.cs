@@ -16,5 +16,9 @@ namespace ZalveLix.Views.CloudPhone
             DataContext = vm;
             InitializeComponent();
         }
+
+        private void Confirm_Click(object sender, RoutedEventArgs e) => ((TransferConfirmViewModel)DataContext).Confirm();
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => ((TransferConfirmViewModel)DataContext).Cancel();
     }
 }

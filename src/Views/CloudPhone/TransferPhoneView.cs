@@ -13,5 +13,15 @@ namespace ZalveLix.Views.CloudPhone
             vm.PasswordBox = PwdBox;
             DataContext = vm;
         }
+
+        private TransferPhoneViewModel VM => (TransferPhoneViewModel)DataContext;
+
+        private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e) => VM.Loaded();
+
+        private void Records_Click(object sender, System.Windows.RoutedEventArgs e) => VM.Records();
+
+        private void Next_Click(object sender, System.Windows.RoutedEventArgs e) => VM.Next();
+
+        private void Cancel_Click(object sender, System.Windows.RoutedEventArgs e) => VM.Cancel();
     }
 }

@@ -11,5 +11,9 @@ namespace ZalveLix.Views.CloudPhone
             DataContext = vm;
             InitializeComponent();
         }
+
+        private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e) => ((TransferRecodDetilsViewModel)DataContext).Loaded();
+
+        private void Close_Click(object sender, System.Windows.RoutedEventArgs e) => ((TransferRecodDetilsViewModel)DataContext).Close();
  }
 }

@@ -21,5 +21,7 @@ namespace ZalveLix.Views.CloudPhone
                 vm.View = this;
             }
         }
+
+        private void Ok_Click(object sender, System.Windows.RoutedEventArgs e) => ((TransferResultViewModel)DataContext).Close();
     }
 }

@@ -20,5 +20,9 @@ namespace ZalveLix.Views.CloudPhone
             // visual tree.
             TxtName.Focus();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e) => ((UpdateDiskNameBatchViewModel)DataContext).Ok();
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => ((UpdateDiskNameBatchViewModel)DataContext).Cancel();
     }
 }

@@ -13,5 +13,9 @@ namespace ZalveLix.Views.CloudPhone
             DataContext = vm;
             InitializeComponent();
         }
+
+        private void Ok_Click(object sender, RoutedEventArgs e) => ((UpdateDiskNameViewModel)DataContext).Ok();
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => ((UpdateDiskNameViewModel)DataContext).Cancel();
     }
 }
