@@ -14,7 +14,7 @@ namespace ZalveLix.ViewModels
     /// <summary>
     /// One phone's window (stand-in for the stream renderer): shows the phone's screenshot about once
     /// a second and sends a click on it as a touch command over the phone's socket. While
-    /// synchronized and not paused, the same command is queued for every multi-control link.
+    /// synchronized and not paused, the command is queued for every multi-control link instead.
     /// </summary>
     public partial class VMediaChannelViewModel : ViewModelBase
     {
@@ -112,11 +112,11 @@ namespace ZalveLix.ViewModels
         public async void Touch(double x, double y)
         {
             var cmd = $"{{\"type\":\"fd\",\"data\":{VVideoCommand.Touch(x, y)}}}";
+            // In sync the session has a link for this phone too, so the queue alone reaches it.
             if (IsSynchronize && !PauseSendControl)
-            {
                 MultiWinMonitorViewModel.AddWsCommand(cmd);
-            }
-            if (socket != null) await socket.SendAsync(cmd);
+            else if (socket != null)
+                await socket.SendAsync(cmd);
         }
 
         public void OpenClipboard()
