@@ -244,7 +244,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
 
     public void OpenBatchDeviceMgrPopup() => BatchDeviceMgrPopup = true;
 
-    public void OpenViewModePopup() => ViewSizePopup = true;
+    public void OpenViewModePopup() => ViewModePopup = true;
 
     public void OpenViewSizePopup() => ViewSizePopup = true;
 

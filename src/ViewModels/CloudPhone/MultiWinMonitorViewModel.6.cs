@@ -43,7 +43,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
     /// <summary>
     /// 更新排序配置
     /// </summary>
-    private async void SaveGroupOrder()
+    internal async void SaveGroupOrder()
     {
         // This method is async void, so nothing awaits it. Any failure from the write is caught
         // and logged here instead of escaping to the caller.

@@ -55,9 +55,9 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
             _ => new List<PhoneItemViewModel>()
         };
 
-        // Monitor items are built in parallel, but ToList on an unordered parallel query does not
-        // promise source order. The visible order comes from the view and from the order values
-        // that OrderPhone assigns.
+        // Monitor items are built in parallel, and ToList on an unordered parallel query does not
+        // promise source order, so the view is sorted at the end, once OrderPhone has assigned the
+        // order values.
         var monitorItems = RawVMList.AsParallel()
             .WithDegreeOfParallelism(Environment.ProcessorCount)
             .Select(phoneVM =>
@@ -70,7 +70,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
             })
             .ToList();
 
-        LoadRawVMListData();
+        ReLoadRawVMListData();
         var phoneItemList = new ObservableCollection<MachineMonitorItemViewModel>();
         monitorItems.ForEach(phoneItemList.Add);
         phoneItemList.Add(NewAddedItemVM);
@@ -90,6 +90,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         NewAddedItemVM.PhoneVM.Phone.CreateTimeOrderAsc = NewAddedItemVM.PhoneVM.Phone.ValidTimeOrderAsc = NewAddedItemVM.PhoneVM.Phone.DiskNameOrderAsc = rawPhoneList.Count+1;
         
         OrderPhone(rawPhoneList);
+        PhoneMonitorItemView.SortDescriptions.Add(phoneItemSortTypeMap[phoneItemOrder]);
     }
 
     private void PhoneSelectedChanged(bool e, MachineMonitorItemViewModel monitorItem)
@@ -424,6 +425,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 phoneVM = new PhoneItemViewModel(phone);
                 phoneVM.PhoneSelected = PhoneSelectedChanged;
                 RawVMList.Add(phoneVM);
+                PhoneItemList.Add(CreateMonitorItemVM(phoneVM));
             }
             
             // A phone found in no group is added to the group matching its groupId. First throws
@@ -434,12 +436,12 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 return;
             }
             
-            // Here phoneVM.Phone still holds the old record, so both sides are the old group id.
-            // When they match, the new data replaces it. Otherwise the phone is taken out of its
-            // old group's Source and added to its current group.
+            // Here phoneVM.Phone still holds the old record, so its group id is compared with the
+            // new one. When they match, the new data replaces it. Otherwise the phone is taken out
+            // of its old group's Source, gets the new data and is added to its new group.
             switch (phoneVM.Phone.groupId)
             {
-                case var gid when gid == groupDic[phone.id].Phone.groupId:
+                case var gid when gid == phone.groupId:
                 {
                     phoneVM.Phone = phone;
                     break;
@@ -449,13 +451,15 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 {
                     var groupVM = PhoneGroupList.FirstOrDefault(x => x.Source?.Contains(phoneVM) == true);
                     groupVM?.Source?.Remove(phoneVM);
+                    phoneVM.Phone = phone;
+                    PhoneGroupList.First(x => x.GroupId == phoneVM.Phone.groupId).Source?.Add(phoneVM);
                     PhoneGroupList.First(x => x.GroupId == phoneVM.Phone.groupId).UserCards.Add(phoneVM);
                     break;
                 }
             }
         });
 
-        // The map is rebuilt from the tile list, which new phones are not added to here.
+        // The map is rebuilt from the tile list, which now holds the tiles of new phones too.
         phoneItemMap = PhoneItemList.ToImmutableDictionary(x => x.PhoneVM.Phone.id);
 
         OrderPhone(rawPhoneList);

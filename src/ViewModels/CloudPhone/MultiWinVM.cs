@@ -375,7 +375,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// <summary>
         /// 原始设备列表当前页码索引
         /// </summary>
-        private int RawVMListVMIndex = 0;
+        private int RawVMListVMIndex = 1;
 
         /// <summary>
         /// 搜索设备列表当前页码索引
@@ -537,6 +537,36 @@ namespace ZalveLix.ViewModels.CloudPhone
 
         private ConcurrentDictionary<string, ConnectionState> newConnectionStates = new();
         #endregion
+
+        public MultiWinMonitorViewModel()
+        {
+            Self = this;
+            NewAddedItemVM = new MachineMonitorItemViewModel(new PhoneItemViewModel(new CloudPhoneModel())) { IsNewAdded = Visibility.Visible };
+            PhoneSelectedList = new();
+            PhoneList = new();
+            PhoneGroupList = new();
+            PhoneItemList = new();
+            SearchPhoneList = new();
+            RawVMList = new();
+            MovePhoneList = new();
+            SearchPhoneItemList = new();
+            groupItemMap = new();
+            groupIds = new();
+            // PhoneList is paged in RawVMList's sorted order. Its first page goes in before OrderPhone
+            // sets the keys a sort description reads, so the sorts come with PhoneListOrder/RefreshOrder.
+            PhoneAllView = (ListCollectionView)CollectionViewSource.GetDefaultView(PhoneList);
+            PhoneListItemDropHandler = new DropHandler(this);
+            ItemViewSizeMode = VSettings.Get().ItemViewSizeMode;
+            BtnSyncOpText = "同步操作";
+            SyncOperateAllEnabled = true;
+            GroupPanelWidth = new GridLength(280);
+            IsPhoneAll = !V.UserOptions.IsListMoreGroup;
+        }
+
+        /// <summary>
+        /// Counts of expiring, maintained and faulty phones; also feeds the main window's renewal tip.
+        /// </summary>
+        private void GetPhoneStatusCount() => CheckExpiringAsync();
 
         #region 主要业务方法
 
@@ -778,8 +808,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         public void ReLoadRawVMListData()
         {
             PhoneList.Clear();
-            // A reload clears the shown list and restarts paging at index 1, not at the field's
-            // initial value of 0.
+            // A reload clears the shown list and restarts paging at the first page, index 1.
             RawVMListVMIndex = 1;
             LoadRawVMListData();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ZalveLix.Foundation;
 using ZalveLix.ViewModels.CloudPhone;
 
 namespace ZalveLix.Views.CloudPhone
@@ -84,7 +85,9 @@ namespace ZalveLix.Views.CloudPhone
             if (ViewModel != null)
             {
                 ViewModel.View = this;
+                ViewModel.Loaded();
             }
+            Focus();
         }
 
         private void MultiWinMonitorView_Unloaded(object sender, RoutedEventArgs e)
@@ -95,6 +98,7 @@ namespace ZalveLix.Views.CloudPhone
             MainGrid.RemoveHandler(UIElement.MouseLeftButtonUpEvent, lefUpHandler);
             MainGrid.RemoveHandler(UIElement.MouseMoveEvent, moveHandler);
             MainGrid.RemoveHandler(UIElement.MouseLeaveEvent, leaveHandler);
+            ViewModel?.Unloaded();
 
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -137,6 +141,135 @@ namespace ZalveLix.Views.CloudPhone
                 vm.ScrollViewer_ScrollChanged(sender, e);
             }         
         }
+
+        private void View_KeyDown(object sender, KeyEventArgs e) => ViewModel?.KeyDown(e);
+
+        private void View_KeyUp(object sender, KeyEventArgs e) => ViewModel?.KeyUp(e);
+
+        private static T Ctx<T>(object sender) => (T)((FrameworkElement)sender).DataContext;
+
+        private static string TagOf(object sender) => (string)((FrameworkElement)sender).Tag;
+
+        // toolbar
+        private void ExpandGroupPanel_Click(object sender, RoutedEventArgs e) => ViewModel.ExpandGroupPanel();
+        private void ModeAll_Click(object sender, RoutedEventArgs e) => ViewModel.ShowItems("AllView");
+        private void ModeGroup_Click(object sender, RoutedEventArgs e) => ViewModel.ShowItems("GroupView");
+        private void MultipleSearch_Click(object sender, RoutedEventArgs e) => ViewModel.OpenMultipleSearchWindow();
+        private void Fault_Click(object sender, RoutedEventArgs e) => ViewModel.AllFaultSelectedState();
+        private void Maintain_Click(object sender, RoutedEventArgs e) => ViewModel.AllMaintainState();
+        private void Expiring_Click(object sender, RoutedEventArgs e) => ViewModel.AllExpireSelectedState();
+        private void Order_Click(object sender, RoutedEventArgs e) => ViewModel.OpenListOrderPopup(OrderImage);
+        private void OrderChoice_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneListOrder(int.Parse(TagOf(sender)));
+        private void ViewSize_Click(object sender, RoutedEventArgs e) => ViewModel.OpenViewSizePopup();
+        private void SizeChoice_Click(object sender, RoutedEventArgs e) => ViewModel.ItemViewSizeChange(TagOf(sender));
+        private void ViewMode_Click(object sender, RoutedEventArgs e) => ViewModel.OpenViewModePopup();
+        private void Direction_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneItemScreenDirectionChanged();
+        private void BatchMode_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneItemBatchMode();
+        private void NoTips_Click(object sender, RoutedEventArgs e) => ViewModel.NoTips();
+        private void SelectAll_Click(object sender, RoutedEventArgs e) => ViewModel.AllItemSelectedState();
+        private void Invert_Click(object sender, RoutedEventArgs e) => ViewModel.NChecked();
+        private void Multi_Click(object sender, RoutedEventArgs e) => ViewModel.OpenMulti();
+        private void MultiChoice_Click(object sender, RoutedEventArgs e) => ViewModel.MultiSelect(int.Parse(TagOf(sender)));
+        private void Refresh_Click(object sender, RoutedEventArgs e) => ViewModel.Refresh();
+        private void Reload_Click(object sender, RoutedEventArgs e) => ViewModel.RefreshData();
+
+        /// <summary>
+        /// The sync tips are shown first unless the user chose not to see them again.
+        /// </summary>
+        private void Sync_Click(object sender, RoutedEventArgs e)
+        {
+            if (VSQLite.ExecuteScalar<string>("select sync_op from tips where id = ?", "1") != "1")
+                VDialogPageView.ShowDialog(new SyncOperaTipsView());
+            ViewModel.MultiControlStart();
+        }
+
+        // batch menus: the menu closes before its action runs (移动分组 keeps it for the group list)
+        private void BatchOp_Click(object sender, RoutedEventArgs e) => ViewModel.OpenBatchOpPopup();
+        private void FileTransfer_Click(object sender, RoutedEventArgs e) => ViewModel.OpenFileTransferPopup();
+        private void DeviceMgr_Click(object sender, RoutedEventArgs e) => ViewModel.OpenBatchDeviceMgrPopup();
+
+        private void ClosePopups_Click(object sender, RoutedEventArgs e) => ClosePopups();
+
+        private void ClosePopups()
+        {
+            ViewModel.BatchOpPopup = ViewModel.FileTransferPopup = ViewModel.BatchDeviceMgrPopup = false;
+            ViewModel.IsSingleDevicePopup = ViewModel.IsMoveGroupPopup = false;
+        }
+
+        private void Batch(Action action)
+        {
+            ClosePopups();
+            action();
+        }
+
+        private void BatchCopyId_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.BatchCopyId);
+        private void BatchRename_Click(object sender, RoutedEventArgs e) => Batch(() => ViewModel.BatchUpdateDiskName(TagOf(sender)));
+        private void BatchApp_Click(object sender, RoutedEventArgs e) => Batch(() => ViewModel.BatchOperate(TagOf(sender)));
+        private void BatchReboot_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.BatchReboot);
+        private void BatchRecovery_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.BatchRecovery);
+        private void BatchCutScreen_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.BatchCutScreen);
+        private void BatchStop_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.BatchStop);
+        private void BatchMoveGroup_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneOpenGroupList(BatchMoveBorder);
+        private void PushApk_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.PushApk);
+        private void PushFile_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.PushFile);
+        private void DeviceChange_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.DeviceChange);
+        private void DeviceTransfer_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.DeviceTransfer);
+        private void DeviceAuth_Click(object sender, RoutedEventArgs e) => Batch(ViewModel.ToDeviceAuth);
+
+        // group panel
+        private void AddGroup_Click(object sender, RoutedEventArgs e) => ViewModel.AddGroup();
+        private void GroupCheck_Click(object sender, RoutedEventArgs e) => ViewModel.GroupStateChanged(Ctx<MultiWinMonitorGroupViewModel>(sender));
+        private void GroupRename_Click(object sender, RoutedEventArgs e) => ViewModel.UpdateGroupName(Ctx<MultiWinMonitorGroupViewModel>(sender));
+        private void GroupRemove_Click(object sender, RoutedEventArgs e) => ViewModel.RemoveGroup(Ctx<MultiWinMonitorGroupViewModel>(sender));
+        private void GroupCopyIds_Click(object sender, RoutedEventArgs e) => ViewModel.BatchCopyId(Ctx<MultiWinMonitorGroupViewModel>(sender));
+        private void GroupBatchRename_Click(object sender, RoutedEventArgs e) => ViewModel.BatchUpdateDiskName(Ctx<MultiWinMonitorGroupViewModel>(sender), TagOf(sender));
+        private void GroupTransfer_Click(object sender, RoutedEventArgs e) => ViewModel.ToDeviceTransfer(Ctx<MultiWinMonitorGroupViewModel>(sender));
+
+        /// <summary>
+        /// Dragging a group's name carries its view model to the group it is dropped on.
+        /// </summary>
+        private void GroupName_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+                DragDrop.DoDragDrop((DependencyObject)sender, Ctx<MultiWinMonitorGroupViewModel>(sender), DragDropEffects.Move);
+        }
+
+        private void Group_Drop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetData(typeof(MultiWinMonitorGroupViewModel)) is MultiWinMonitorGroupViewModel source)
+                ((MultiWinMonitorViewModel)DataContext).PhoneListItemDropHandler.Drop(source, Ctx<MultiWinMonitorGroupViewModel>(sender));
+        }
+
+        // phone rows: a click opens the device menu, a double click opens the phone
+        private void PhoneRow_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var vm = Ctx<PhoneItemViewModel>(sender);
+            if (e.ClickCount >= 2)
+                ViewModel.PhoneDoubleClickOpen(vm, e);
+            else
+                ViewModel.OpenSingleDevicePopup(vm, e);
+        }
+
+        // single device menu
+        private PhoneItemViewModel PopupVM => ViewModel.PopupViewModel!;
+        private void SingleCopyId_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneCopyID(PopupVM);
+        private void SingleRestart_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneRestart(PopupVM);
+        private void SingleOpen_MouseUp(object sender, MouseButtonEventArgs e) => ViewModel.PhoneOpen(PopupVM, e);
+        private void SingleRename_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneUpdateName(PopupVM);
+        private void SingleChange_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneChangeDevice(PopupVM);
+        private void SingleAuth_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneAuthDevice(PopupVM);
+        private void SingleInstallApk_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneInstallApk(PopupVM);
+        private void SingleReset_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneReset(PopupVM);
+        private void SingleMoveGroup_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneOpenGroupList(PopupVM, SingleMoveBorder);
+
+        private void SingleParameter_Click(object sender, RoutedEventArgs e)
+        {
+            var vm = PopupVM;
+            ViewModel.IsSingleDevicePopup = false;
+            VDialogPageView.ShowDialog(new PhoneParameterView(new PhoneParameterViewModel(vm.Phone.userCardId)));
+        }
+
+        private void MoveTo_Click(object sender, RoutedEventArgs e) => ViewModel.MoveDeviceGroup(Ctx<MultiWinMonitorGroupViewModel>(sender));
 
     }
 }
