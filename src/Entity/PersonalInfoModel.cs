@@ -5,6 +5,5 @@ namespace ZalveLix.Entity
     /// </summary>
     public class PersonalInfoModel
     {
-        public string phoneNumber { get; set; } = "";
     }
 }

@@ -6,13 +6,12 @@ using Serilog;
 namespace ZalveLix.Foundation
 {
     /// <summary>
-    /// Downloads images over HTTP and keeps the latest one per address.
+    /// Downloads images over HTTP and keeps the latest one per address, shown when a later
+    /// download fails.
     /// </summary>
     public static class HttpImage
     {
         private static readonly ConcurrentDictionary<string, ImageSource> cache = new();
-
-        public static ImageSource? Cached(string url) => cache.TryGetValue(url, out var image) ? image : null;
 
         public static async Task<ImageSource?> LoadAsync(string url)
         {
@@ -31,7 +30,7 @@ namespace ZalveLix.Foundation
             catch (Exception ex)
             {
                 Log.Error(ex, "HttpImage {0}", url);
-                return Cached(url);
+                return cache.TryGetValue(url, out var image) ? image : null;
             }
         }
 

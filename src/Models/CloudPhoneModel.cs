@@ -21,8 +21,6 @@ namespace ZalveLix.Models
         public int resourceStatus { get; set; }
         public string sn { get; set; } = "";
         public bool overdue { get; set; }
-        public string phoneType { get; set; } = "";
-        public string androidVersion { get; set; } = "";
 
         public int DiskNameOrderAsc { get; set; }
         public int DiskNameOrderDesc { get; set; }

@@ -32,6 +32,5 @@ namespace ZalveLix.Models
         public decimal amount { get; set; }
         public string status { get; set; } = "";
         public string ctime { get; set; } = "";
-        public string payUrl { get; set; } = "";
     }
 }

@@ -5,7 +5,6 @@ namespace ZalveLix.Models
 {
     public class UserInfoModel
     {
-        public string userName { get; set; } = "";
         public string phoneNumber { get; set; } = "";
     }
 
