@@ -31,9 +31,7 @@ namespace ZalveLix
                 args.Handled = true;
             };
 
-            var settingsPath = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
-            var settings = (File.Exists(settingsPath) ? File.ReadAllText(settingsPath).Json<AppSettings>() : null)
-                           ?? new AppSettings(V.ApiBaseUrl, "demo");
+            var settings = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Json<AppSettings>()!;
             V.ApiBaseUrl = settings.ApiBaseUrl;
 
             var login = await VLogic.Login(settings.Account);

@@ -27,7 +27,6 @@ namespace ZalveLix.Models
     public class OrderModel
     {
         public string orderNo { get; set; } = "";
-        public string orderType { get; set; } = "";
         public string name { get; set; } = "";
         public decimal amount { get; set; }
         public string status { get; set; } = "";

@@ -35,6 +35,11 @@ namespace ZalveLix.ViewModels
         /// </summary>
         private int start = Random.Shared.Next(100000, 900000);
 
+        /// <summary>
+        /// Statuses that arrived while their sends were still going out, before their rows exist.
+        /// </summary>
+        private readonly Dictionary<string, int> earlyStatus = [];
+
         public async void Send()
         {
             var lines = InputText.Split(["\r\n", "\n"], StringSplitOptions.RemoveEmptyEntries).ToList();
@@ -52,7 +57,11 @@ namespace ZalveLix.ViewModels
             {
                 var items = await MultiWinMonitorViewModel.GroupControlSendListOrderText(lines, AgentInput, start);
                 start += items.Count;
-                items.ForEach(Items.Add);
+                items.ForEach(item =>
+                {
+                    if (earlyStatus.Remove(item.TaskId, out var status)) item.Status = status;
+                    Items.Add(item);
+                });
             }
             catch (Exception e)
             {
@@ -65,6 +74,7 @@ namespace ZalveLix.ViewModels
         {
             var item = Items.FirstOrDefault(x => x.TaskId == taskId);
             if (item != null) item.Status = status;
+            else if (taskId != null) earlyStatus[taskId] = status;
         }
     }
 

@@ -21,7 +21,14 @@ namespace ZalveLix.ViewModels
         [ObservableProperty]
         private int renewalCount;
 
-        public void ToMonitor() => CurrentPage = new MultiWinMonitorView { DataContext = new MultiWinMonitorViewModel() };
+        /// <summary>
+        /// A shown monitor is kept: the old view's Unloaded would clear the Self of a new one.
+        /// </summary>
+        public void ToMonitor()
+        {
+            if (CurrentPage is not MultiWinMonitorView)
+                CurrentPage = new MultiWinMonitorView { DataContext = new MultiWinMonitorViewModel() };
+        }
 
         public void ToBuy() => CurrentPage = new BuyView(new BuyViewModel());
 

@@ -41,7 +41,7 @@ namespace ZalveLix.Views
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Title = content.Tag as string ?? ""
             };
-            if (V.MainWindow is { IsLoaded: true } main && !ReferenceEquals(main, window))
+            if (V.MainWindow is { IsLoaded: true } main)
                 window.Owner = main;
             opened.Add(content);
             window.Closed += (_, _) => opened.Remove(content);

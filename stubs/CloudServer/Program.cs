@@ -60,7 +60,7 @@ app.MapPost("/api/user/login", (LoginBody b) =>
     lock (Gate)
     {
         if (!Users.TryGetValue(account, out var user))
-            Users[account] = user = new User { userName = account, phoneNumber = method switch { 1 => account, 2 => "", _ => "13700000001" } };
+            Users[account] = user = new User { phoneNumber = method switch { 1 => account, 2 => "", _ => "13700000001" } };
         Tokens[token] = account;
         return Ok(new { token, loginMethod = method, user });
     }
@@ -113,7 +113,6 @@ app.MapPost("/api/user/notify", (HttpContext c, NotifyBody b) =>
         switch (b.key)
         {
             case "phone": user.phoneNumber = b.value ?? ""; break;
-            case "userName": user.userName = b.value ?? ""; break;
             default: return Fail("不支持的字段");
         }
         return Ok(null, "修改成功");
@@ -434,7 +433,7 @@ app.MapPost("/api/shop/order", (HttpContext c, OrderBody b) =>
         var orderNo = "ZL" + DateTime.Now.ToString("yyyyMMddHHmmss") + Digits(4);
         var order = new Order
         {
-            orderNo = orderNo, orderType = b.orderType, name = name, amount = amount, ctime = S.Now,
+            orderNo = orderNo, name = name, amount = amount, ctime = S.Now,
             payUrl = $"{c.Request.Scheme}://{HostOf(c.Request)}/pay/{orderNo}", Account = Acc(c),
         };
         Orders.Add(order);

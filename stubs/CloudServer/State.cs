@@ -2,17 +2,12 @@
 // State.cs: the in-memory state (users, phones, groups, codes, orders, transfers), seeded at start.
 // Every access goes through S.Gate, since routes, websockets and timers run concurrently.
 
-using System.Buffers.Binary;
-using System.IO.Compression;
-using System.Text;
-
 namespace CloudServer;
 
 public record App(string appName, string packageName);
 
 public class User
 {
-    public string userName { get; set; } = "";
     public string phoneNumber { get; set; } = "";
 }
 
@@ -25,7 +20,6 @@ public class Group
 public class Order
 {
     public string orderNo { get; set; } = "";
-    public string orderType { get; set; } = "";
     public string name { get; set; } = "";
     public decimal amount { get; set; }
     public string status { get; set; } = "未支付";
@@ -52,7 +46,7 @@ public record Code(string Value, DateTime Sent, bool Used);
 public class Phone
 {
     public long Id, UserCardId;
-    public string DiskName = "", ResourceId = "", Sn = "", AuthPhone = "0", PhoneType = "", AndroidVersion = "";
+    public string DiskName = "", ResourceId = "", Sn = "", AuthPhone = "0", AndroidVersion = "";
     public int GroupId = 1, BusinessStatus, ResourceStatus;
     public DateTime Created, Expires;
     public DateTime? ExpiryAcknowledged;
@@ -73,7 +67,7 @@ public class Phone
             groupId = GroupId, groupName = S.Groups.FirstOrDefault(g => g.id == GroupId)?.groupName ?? "",
             validTime = left, ctime = Created.ToString(S.F), exceptTime = Expires.ToString(S.F), residueTime = left,
             authPhone = AuthPhone, IsTimePhone = false, businessStatus = BusinessStatus, resourceStatus = ResourceStatus,
-            sn = Sn, overdue = left <= 0, phoneType = PhoneType, androidVersion = AndroidVersion
+            sn = Sn, overdue = left <= 0
         };
     }
 }
@@ -120,6 +114,7 @@ public static class S
         [
             ("云机01", 1, 30, 0, "0"), ("云机02", 1, 2, 0, "0"), ("云机03", 1, 45, 1, "0"), ("云机04", 2, 20, 2, "0"),
             ("云机05", 2, 10, 0, "13800000000"), ("云机06", 2, 60, 0, "0"), ("云机07", 3, 15, 0, "0"), ("云机08", 3, 90, 0, "0"),
+            ("云机09", 3, -1, 0, "0"),
         ];
         for (int i = 0; i < seed.Length; i++)
         {
@@ -128,8 +123,7 @@ public static class S
             Phones.Add(new Phone
             {
                 Id = 1001 + i, UserCardId = 50001 + i, DiskName = name, GroupId = group, ResourceStatus = res, AuthPhone = auth,
-                ResourceId = NewResourceId(), Sn = NewSn(), PhoneType = i % 3 == 2 ? "高配型" : "标准型",
-                AndroidVersion = i % 3 == 2 ? "Android 12" : "Android 10",
+                ResourceId = NewResourceId(), Sn = NewSn(), AndroidVersion = i % 3 == 2 ? "Android 12" : "Android 10",
                 Created = DateTime.Now.AddDays(-(10 + i * 7)), Expires = DateTime.Now.AddDays(days),
                 Apps = DefaultApps(), Brand = brand, Model = Brands[brand][0], Imei = NewImei(),
             });
@@ -146,41 +140,6 @@ public static class S
     public static Phone? ById(long id) => Phones.FirstOrDefault(p => p.Id == id);
     public static Phone? ByCard(long card) => Phones.FirstOrDefault(p => p.UserCardId == card);
 
-    /// <summary>A blank white portrait PNG, built once in code; every screenshot answers it.</summary>
-    public static readonly byte[] Screenshot = BlankPng(180, 320);
-
-    static byte[] BlankPng(int w, int h)
-    {
-        var raw = new byte[(w * 3 + 1) * h]; // each row: filter byte 0, then white RGB pixels
-        for (int y = 0; y < h; y++) Array.Fill(raw, (byte)255, y * (w * 3 + 1) + 1, w * 3);
-        var z = new MemoryStream();
-        using (var zs = new ZLibStream(z, CompressionLevel.Optimal, leaveOpen: true)) zs.Write(raw);
-        var png = new MemoryStream();
-        png.Write([137, 80, 78, 71, 13, 10, 26, 10]);
-        var ihdr = new byte[13];
-        BinaryPrimitives.WriteInt32BigEndian(ihdr, w);
-        BinaryPrimitives.WriteInt32BigEndian(ihdr.AsSpan(4), h);
-        ihdr[8] = 8; ihdr[9] = 2; // 8-bit RGB
-        Chunk(png, "IHDR", ihdr);
-        Chunk(png, "IDAT", z.ToArray());
-        Chunk(png, "IEND", []);
-        return png.ToArray();
-    }
-
-    static void Chunk(Stream s, string type, byte[] data)
-    {
-        var buf = new byte[4];
-        BinaryPrimitives.WriteInt32BigEndian(buf, data.Length);
-        s.Write(buf);
-        byte[] td = [.. Encoding.ASCII.GetBytes(type), .. data];
-        s.Write(td);
-        uint c = 0xFFFFFFFF;
-        foreach (var b in td)
-        {
-            c ^= b;
-            for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-        }
-        BinaryPrimitives.WriteUInt32BigEndian(buf, ~c);
-        s.Write(buf);
-    }
+    /// <summary>A blank portrait placeholder kept beside the stand-in; every screenshot answers it.</summary>
+    public static readonly byte[] Screenshot = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "screenshot.png"));
 }

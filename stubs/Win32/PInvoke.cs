@@ -22,8 +22,6 @@ namespace Windows.Win32.Foundation
     {
         public readonly nint Value;
 
-        public HWND(nint value) => Value = value;
-
         public bool IsNull => Value == 0;
     }
 }

@@ -26,10 +26,13 @@ namespace ZalveLix.ViewModels.CloudPhone
         private string result = "";
 
         /// <summary>
-        /// Lists the phones the user owns (authPhone "0") and selects the one of Auth.DefaultId.
+        /// Lists the phones the user owns (authPhone "0") and selects the one of Auth.DefaultId,
+        /// which is reset so that a later opening preselects nothing.
         /// </summary>
         public async void Loaded()
         {
+            var defaultId = Auth.DefaultId;
+            Auth.DefaultId = 0;
             var res = await VLogic.GetCloudPhoneListAll();
             if (res?.IsSuccess != true)
             {
@@ -37,7 +40,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 return;
             }
             Phones = (res.As()?.diskInfo ?? new()).Where(x => x.authPhone == "0").ToList();
-            SelectedPhone = Phones.FirstOrDefault(x => x.id == Auth.DefaultId);
+            SelectedPhone = Phones.FirstOrDefault(x => x.id == defaultId);
         }
 
         public async void Authorize()
@@ -47,17 +50,12 @@ namespace ZalveLix.ViewModels.CloudPhone
                 Result = "请选择云机";
                 return;
             }
-            if (string.IsNullOrWhiteSpace(Account))
+            if (!int.TryParse(Days, out var n))
             {
-                Result = "请输入授权账号";
+                Result = "授权天数请输入数字";
                 return;
             }
-            if (!int.TryParse(Days, out var n) || n < 1)
-            {
-                Result = "授权天数至少为1";
-                return;
-            }
-            var res = await VLogic.AuthorizePhone(SelectedPhone.id, Account.Trim(), n);
+            var res = await VLogic.AuthorizePhone(SelectedPhone.id, Account, n);
             Result = res?.msg ?? "授权失败";
         }
     }

@@ -19,11 +19,6 @@ namespace ZalveLix.ViewModels.CloudPhone
         public async void Ok()
         {
             var name = Name?.Trim() ?? "";
-            if (name.Length == 0)
-            {
-                VToastBox.Show(View.Get()!, "请输入分组名称", 60, 170);
-                return;
-            }
             var res = Group == null
                 ? await VLogic.AddMultiWindowMonitorGroup(name)
                 : await VLogic.UpdateMultiWindowMonitorGroupName(Group.GroupId, name);

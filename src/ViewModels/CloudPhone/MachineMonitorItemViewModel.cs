@@ -181,7 +181,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             var dir = Path.Combine(Path.GetTempPath(), "cutscreen");
             Directory.CreateDirectory(dir);
             var bytes = await Http.Client.GetByteArrayAsync(ImageUrl);
-            await File.WriteAllBytesAsync(Path.Combine(dir, $"{PhoneVM.Phone.diskName}_{DateTime.Now:yyyyMMddHHmmss}.png"), bytes);
+            await File.WriteAllBytesAsync(Path.Combine(dir, $"{PhoneVM.Phone.diskName}_{PhoneVM.Phone.id}_{DateTime.Now:yyyyMMddHHmmss}.png"), bytes);
         }
 
         /// <summary>

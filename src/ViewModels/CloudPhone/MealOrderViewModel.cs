@@ -50,9 +50,9 @@ namespace ZalveLix.ViewModels.CloudPhone
                 Result = "请选择套餐";
                 return;
             }
-            if (!int.TryParse(Count, out var n) || n < 1)
+            if (!int.TryParse(Count, out var n))
             {
-                Result = "购买数量至少为1";
+                Result = "购买数量请输入数字";
                 return;
             }
             Result = OrderText(await VLogic.CreateOrder(orderType, SelectedMeal.id, n, new()));

@@ -53,6 +53,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         public void ReLoadRawVMListData()
         {
             UserCards!.Clear();
+            Count = Source?.Count ?? 0;
             pageIndex = 1;
             LoadPage();
         }
@@ -77,7 +78,6 @@ namespace ZalveLix.ViewModels.CloudPhone
         public void SetOrderData(Dictionary<int, List<PhoneItemViewModel>> map)
         {
             Source = map[GroupId];
-            Count = Source.Count;
             ReLoadRawVMListData();
         }
 

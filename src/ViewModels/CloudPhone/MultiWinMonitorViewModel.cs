@@ -397,6 +397,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
             RawVMList.Remove(item);
             foreach (var x in PhoneGroupList)
             {
+                x.Source?.Remove(item);
                 x.UserCards?.Remove(item);
             }
 
@@ -428,11 +429,13 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 PhoneItemList.Add(CreateMonitorItemVM(phoneVM));
             }
             
-            // A phone found in no group is added to the group matching its groupId. First throws
-            // when no such group exists.
+            // A phone found in no group (just moved, or its group deleted) gets the new data and
+            // is added to the group of its new groupId.
             if (!groupDic.TryGetValue(phone.id,out _))
             {
-                PhoneGroupList.First(x => x.GroupId == phoneVM.Phone.groupId).UserCards.Add(phoneVM);
+                phoneVM.Phone = phone;
+                PhoneGroupList.First(x => x.GroupId == phone.groupId).Source?.Add(phoneVM);
+                PhoneGroupList.First(x => x.GroupId == phone.groupId).UserCards.Add(phoneVM);
                 return;
             }
             

@@ -52,11 +52,6 @@ namespace ZalveLix.ViewModels.CloudPhone
                 return;
             }
             var ids = Phones.Where(x => x.IsChecked).Select(x => x.Phone.userCardId).ToList();
-            if (ids.Count == 0)
-            {
-                Result = "请选择要续费的云机";
-                return;
-            }
             Result = MealOrderViewModel.OrderText(await VLogic.CreateOrder("renew", package.Model.id, 0, ids));
         }
     }

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
-using ZalveLix.WindowViews;
 
 namespace ZalveLix.ViewModels.CloudPhone
 {
@@ -30,19 +29,10 @@ namespace ZalveLix.ViewModels.CloudPhone
 
         public void Next()
         {
-            var chosen = Phones.Where(x => x.IsChecked).Select(x => x.Phone).ToList();
-            string? tip = chosen.Count == 0 ? "请选择要转移的云机"
-                : string.IsNullOrWhiteSpace(Account) ? "请输入转移账号"
-                : string.IsNullOrEmpty(PasswordBox.Password) ? "请输入登录密码" : null;
-            if (tip != null)
-            {
-                VToastBox.Show(View.Get()!, tip, 60, 170);
-                return;
-            }
             var confirm = new TransferConfirmViewModel
             {
-                Phones = chosen,
-                TargetAccount = Account.Trim(),
+                Phones = Phones.Where(x => x.IsChecked).Select(x => x.Phone).ToList(),
+                TargetAccount = Account,
                 Password = PasswordBox.Password
             };
             if (VDialogPageView.ShowDialog(new TransferConfirmView(confirm)) == true)

@@ -17,13 +17,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 
         public async void Ok()
         {
-            var name = DiskName?.Trim() ?? "";
-            if (name.Length == 0)
-            {
-                VToastBox.Show(View.Get()!, "请输入云机名称", 60, 170);
-                return;
-            }
-            var res = await VLogic.UpdateDiskNameBatch(IdList, name);
+            var res = await VLogic.UpdateDiskNameBatch(IdList, DiskName);
             if (res?.IsSuccess == true)
                 View.Get()!.DialogResult = true;
             else

@@ -18,11 +18,6 @@ namespace ZalveLix.ViewModels.CloudPhone
         public async void Ok()
         {
             var name = DiskName?.Trim() ?? "";
-            if (name.Length == 0)
-            {
-                VToastBox.Show(View.Get()!, "请输入云机名称", 60, 170);
-                return;
-            }
             var res = await VLogic.UpdateDiskName(Item.Phone.id, name);
             if (res?.IsSuccess == true)
             {

@@ -14,7 +14,7 @@ namespace ZalveLix.Views.CloudPhone
 
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
-            if (!TxtCount.Text.IsNumber() || !int.TryParse(TxtCount.Text, out var count))
+            if (!int.TryParse(TxtCount.Text, out var count))
             {
                 VToastBox.Show(this.Get()!, "请输入数字", 60, 170);
                 return;

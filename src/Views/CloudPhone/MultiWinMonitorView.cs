@@ -174,11 +174,11 @@ namespace ZalveLix.Views.CloudPhone
         private void Reload_Click(object sender, RoutedEventArgs e) => ViewModel.RefreshData();
 
         /// <summary>
-        /// The sync tips are shown first unless the user chose not to see them again.
+        /// Turning sync on shows the sync tips first unless the user chose not to see them again.
         /// </summary>
         private void Sync_Click(object sender, RoutedEventArgs e)
         {
-            if (VSQLite.ExecuteScalar<string>("select sync_op from tips where id = ?", "1") != "1")
+            if (!ViewModel.SyncOperateSelected && VSQLite.ExecuteScalar<string>("select sync_op from tips where id = ?", "1") != "1")
                 VDialogPageView.ShowDialog(new SyncOperaTipsView());
             ViewModel.MultiControlStart();
         }
