@@ -36,9 +36,9 @@ namespace ZalveLix.Common
             vMaskLayer.Layer = AdornerLayer.GetAdornerLayer(visual);
             vMaskLayer.Closed = closed;
 
-            // Only a direct Page subclass is wrapped in a Frame, since a Page can only be hosted
-            // by a Window or a Frame. A deeper subclass is passed on unwrapped.
-            if (content.GetType().BaseType == typeof(Page))
+            // Any Page, however deeply derived, is wrapped in a Frame, since a Page can only be
+            // hosted by a Window or a Frame.
+            if (content is Page)
             {
                 content = new Frame() { Content = content };
             }
@@ -109,9 +109,11 @@ namespace ZalveLix.Common
                 {
                     foreach (Adorner adorner in adorners)
                     {
-                        // Unlike Close, this removes every adorner on each masked element, not
-                        // only the mask.
-                        layer.Remove(adorner);
+                        // As in Close, only the mask is removed; other adorners stay.
+                        if (adorner == maskLayer.VisualMaskLayer)
+                        {
+                            layer.Remove(adorner);
+                        }
                     }
                 }
                 maskLayer.VisualMaskLayer = null;

@@ -63,10 +63,11 @@ namespace ZalveLix.Common
             dc.Close();
             var dpiX = 120;
             var dpiY = 96;
-            var pixelWidth = 180;
+            var pixelWidth = 250;
             var pixelHeight = 180;
-            // At 120 DPI across and 96 DPI down, 180 pixels cover 180 * 96 / 120 = 144 units of
-            // width and 180 units of height.
+            // At 120 DPI across and 96 DPI down, 250 pixels cover 250 * 96 / 120 = 200 units of
+            // width, the background's full width, so the last glyph at 114 is not clipped; 180
+            // pixels cover 180 units of height.
             var wbm = new RenderTargetBitmap(pixelWidth, pixelHeight, dpiX, dpiY, PixelFormats.Pbgra32);
             wbm.Render(visual);
 

@@ -42,7 +42,8 @@ public partial class UpdatePhone : Window
     private async void vCode_MouseLeftButtonDown(object? sender, MouseButtonEventArgs? e)
     {
         // The 60-second countdown starts before the request is sent, so the label shows the wait
-        // at once; ms is shared with the timer callback.
+        // at once and is disabled so it cannot send twice; ms is shared with the timer callback.
+        vCode.IsEnabled = false;
         var ms = 60;
         VTimer.Timer(1000, x =>
         {

@@ -112,6 +112,7 @@ public partial class UpdatePhone2 : Page
             btnVCode.Text = $"{ms--}s后重试";
         });
         btnVCode.Foreground = "#999999".Brush();
+        btnVCode.IsEnabled = false;
         var result = (await Http.PostAsync(ApiUri.VCodePhone,
                 new cs<string, string>("modify_phone", txtPhone.Text).ToJson(), V.AuthorizationHeader)).Json<
             ApiResult>();
@@ -254,7 +255,7 @@ public partial class UpdatePhone2 : Page
         PWindow?.Close();
         if (V.LoginMethod == LoginMethod.Visitor)
             VToastBox.Show(V.MainWindow, new BitmapImage(
-                        new Uri("pack://application:,,,../../Resource/Images/PhoneToastSuccess.png")), 244,
+                        new Uri("pack://application:,,,/Resource/Images/PhoneToastSuccess.png")), 244,
                     60);
     }
 

@@ -181,13 +181,14 @@ namespace ZalveLix.ViewModels.CloudPhone
                         appName = item.AppPackage.AppName
                     });
                 }
+                var id = taskId;
                 var data = new
                 {
                     type = "unInstallAppWithPackage",
-                    taskId = taskId ?? "",
+                    taskId = id ?? "",
                     @params = new
                     {
-                        taskId,
+                        taskId = id,
                         packages = sendCmds
                     }
                 };

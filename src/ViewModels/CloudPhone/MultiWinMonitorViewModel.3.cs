@@ -665,8 +665,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         public void BatchUpdateDiskName(MultiWinMonitorGroupViewModel item, string mode)
         {
             // Only renamable devices (authPhone "0") are counted, so a group holding only
-            // authorized devices shows the empty-group warning. Mode "1" takes the filtered IDs,
-            // but mode "2" gets the whole Source.
+            // authorized devices shows the empty-group warning. Both modes take only those devices.
             var idList = item.Source?.Where(x => x.Phone.authPhone == "0").Select(x => x.Phone.id).ToList() ?? new List<long>();
             if (idList.Count == 0)
             {
@@ -691,7 +690,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                     }
                 case "2":
                     {
-                        var data = new BatchUpdateDiskNameViewModel(item.Source);
+                        var data = new BatchUpdateDiskNameViewModel(item.Source?.Where(x => x.Phone.authPhone == "0").ToList());
                         if (ZalveLix.Views.VDialogPageView.ShowDialog(new ZalveLix.Views.CloudPhone.BatchUpdateDiskNameView(data)) == true)
                         {
                             ReGetPhoneName();

@@ -381,12 +381,13 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
 
     /// <summary>
     /// Opens a short-lived session for the given cards and sends one "fd" command on each link that
-    /// connects within 500 ms. Links that do not connect are logged and skipped. It waits 1 s, then
-    /// stops the session. The return value is true even if no link connected.
+    /// connects within 500 ms. Links that do not connect are closed, logged and skipped. It waits
+    /// 1 s, then stops the session. The return value is true even if no link connected.
     /// </summary>
     public async ValueTask<bool> OneGroupControl(IList<long> userCardIds, string command)
     {
         List<WatsonWsClient> clients = null;
+        string? sessionId = null;
         try
         {
             var apiData = await VLogic.MultiControlStart(userCardIds);
@@ -398,6 +399,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
 
             var model = apiData.As();
             if (string.IsNullOrWhiteSpace(model?.sessionId)) return false;
+            sessionId = model.sessionId;
 
             clients = new List<WatsonWsClient>();
             foreach (var link in model.links)
@@ -434,6 +436,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 }
                 else
                 {
+                    client.Dispose();
                     Log.Error("OneGroupControl WebSocket连接失败：{0}", link);
                 }
             }
@@ -447,6 +450,8 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         catch (Exception e)
         {
             Log.Error(e, "OneGroupControl");
+            // A session that was started is stopped even when a connect or send failed.
+            if (sessionId != null) await VLogic.MultiControlStop(sessionId);
             return false;
         }
         finally
@@ -571,8 +576,8 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
     public async Task LoopSendWsCommandAsync(MultiControlModel model)
     {
         // The field is replaced on every call, so a loop that is still running keeps its own
-        // dictionary through its parameter, while the field points at the newest one.
-        newConnectionStates = new ConcurrentDictionary<string, ConnectionState>();
+        // dictionary through its local, while the field points at the newest one.
+        var connectionStates = newConnectionStates = new ConcurrentDictionary<string, ConnectionState>();
 
         var shuttingDown = false;
 
@@ -580,7 +585,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         {
             var loopWatch = Stopwatch.StartNew();
             // 启动所有连接任务
-            StartAllConnectionsAsync(model.links, newConnectionStates);
+            StartAllConnectionsAsync(model.links, connectionStates);
             Log.Warning("开始连接过程，耗时: {0}s", loopWatch.Elapsed.TotalSeconds);
             // 主循环处理命令和重连
             while (SyncOperateSelected && !shuttingDown)
@@ -588,12 +593,12 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 // 处理命令队列
                 if (Commands.TryDequeue(out var command))
                 {
-                    await SendCommandToActiveClientsAsync(command, newConnectionStates);
+                    await SendCommandToActiveClientsAsync(command, connectionStates);
                 }
                 else
                 {
                     // 检查是否需要重连
-                    TryRecoverDisconnectedClients(model.links, newConnectionStates);
+                    TryRecoverDisconnectedClients(model.links, connectionStates);
                     await Task.Delay(50);
                 }
             }
@@ -605,7 +610,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         finally
         {
             // 清理所有资源
-            await CleanupResourcesAsync(newConnectionStates, model.sessionId);
+            await CleanupResourcesAsync(connectionStates, model.sessionId);
         }
     }
 
@@ -683,6 +688,11 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 // timeout and not as a general error. In both cases the state ends up not
                 // connecting, which lets the link be retried.
                 throw new TimeoutException($"连接{link}超时");
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
             }
         }
         catch (TimeoutException)

@@ -112,7 +112,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             // Only the first count texts and phones are paired: text i goes to the i-th selected
             // phone, and any extra texts or phones are skipped. For example, 5 texts and 3 phones
             // give 3 sends.
-            int count = texts.Count > itemList?.Count ? itemList.Count : texts.Count;
+            int count = Math.Min(texts.Count, itemList?.Count ?? 0);
             if (count <= 0)
                 return copys;
 

@@ -58,8 +58,9 @@ namespace ZalveLix.ViewModels.CloudPhone
 
                 // The lambda is async void, so ForEach does not wait for Refresh; the group
                 // reorder below can run before monitor items finish refreshing, and an exception
-                // inside Refresh is not observed here.
-                list.ForEach(async x =>
+                // inside Refresh is not observed here. Each group takes only its own devices, so a
+                // device is reconciled once.
+                list.Where(x => x.groupId == g.GroupId).ToList().ForEach(async x =>
                 {
                     var vm = new PhoneItemViewModel(x);
 

@@ -272,11 +272,11 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         
         // 2. 添加新增的分组（不在保存顺序中的分组）
         var newGroups = allGroups.Where(g => !processedIds.Contains(g.id)).ToList();
-        // Groups missing from the saved order are appended after it. Each takes the current result
-        // count as its order, so with 3 saved groups the first new one gets 3.
+        // Groups missing from the saved order are appended after it. Each takes one more than the
+        // highest order so far, so saved orders 0, 2, 5 give the first new one 6.
         foreach (var group in newGroups)
         {
-            group.DisplayOrder = result.Count; // 新分组放在末尾
+            group.DisplayOrder = result.Count == 0 ? 0 : result.Max(x => x.DisplayOrder) + 1; // 新分组放在末尾
             result.Add(group);
         }
         
