@@ -31,8 +31,6 @@ namespace ZalveLix
 
         public static string Json(this object o) => JsonSerializer.Serialize(o, o.GetType(), Options);
 
-        public static string ToJson(this object o) => o.Json();
-
         /// <summary>
         /// Reads the value at a dotted path from the root of a JSON text.
         /// </summary>

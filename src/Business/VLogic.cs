@@ -42,7 +42,7 @@ namespace ZalveLix.Business
         public static Task<ApiResult<object>?> StopPhones(List<long> ids) => Post("/api/phone/stop", new { ids });
 
         public static async Task<ApiResult?> ChangePhone(long id)
-            => await Http.PostAsync<ApiResult>(ApiUri.ChangePhone, new bi<long, string, string, string>(id, "", "", "").Json(), V.AuthorizationHeader);
+            => await Http.PostAsync<ApiResult>(ApiUri.ChangePhone, new ChangePhoneRequest(id, "", "", "").Json(), V.AuthorizationHeader);
 
         public static Task<ApiResult<object>?> UpdateDiskName(long id, string diskName) => Post("/api/phone/rename", new { id, diskName });
 

@@ -61,7 +61,7 @@ public partial class UpdatePhone : Window
             vCode.Content = $"{ms--}s后重新获取";
         });
         var result = (await Http.PostAsync(ApiUri.VCodePhone,
-                new cs<string, string>("modify_phone", txtPhone.Text).ToJson(), V.AuthorizationHeader)).Json<ApiResult>();
+                new SendCodeRequest("modify_phone", txtPhone.Text).Json(), V.AuthorizationHeader)).Json<ApiResult>();
 
         if (result?.IsSuccess != true)
         {
@@ -81,7 +81,7 @@ public partial class UpdatePhone : Window
     private async void btnOk_Click(object sender, RoutedEventArgs e)
     {
         var result = await Http.PostAsync<ApiResult>(ApiUri.VCodePhoneCheck,
-            new ct<string, string, string>("modify_phone", txtPhone.Text, txtCode.Text).ToJson(), V.AuthorizationHeader);
+            new PhoneCodeRequest("modify_phone", txtPhone.Text, txtCode.Text).Json(), V.AuthorizationHeader);
         if (!result.IsSuccess)
         {
             VToastBox.Show(result.msg, 60, 170, 2000);
@@ -91,7 +91,7 @@ public partial class UpdatePhone : Window
         // The new number is only submitted after the code check succeeds; the window stays open if
         // either request fails.
         result = (await Http.PostAsync(ApiUri.UserNotify,
-            new cv<string, string>(txtPhone.Text, "phone").ToJson(), V.AuthorizationHeader)).Json<ApiResult>();
+            new UserFieldRequest(txtPhone.Text, "phone").Json(), V.AuthorizationHeader)).Json<ApiResult>();
         VToastBox.Show(result?.msg ?? "失败", 60, 170, 2000);
         if (result?.IsSuccess == true) Close();
     }

@@ -114,7 +114,7 @@ public partial class UpdatePhone2 : Page
         btnVCode.Foreground = "#999999".Brush();
         btnVCode.IsEnabled = false;
         var result = (await Http.PostAsync(ApiUri.VCodePhone,
-                new cs<string, string>("modify_phone", txtPhone.Text).ToJson(), V.AuthorizationHeader)).Json<
+                new SendCodeRequest("modify_phone", txtPhone.Text).Json(), V.AuthorizationHeader)).Json<
             ApiResult>();
         if (result?.IsSuccess != true)
         {
@@ -222,11 +222,11 @@ public partial class UpdatePhone2 : Page
         // code, and both then post the number to UserNotify.
         if (V.LoginMethod == LoginMethod.Visitor)
             result = await Http.PostAsync<ApiResult>(ApiUri.UpdateUserPhone,
-                new cw<string, string, string>("modify_phone", txtPhone.Text, txtCode.Text).ToJson(),
+                new PhoneCodeRequest("modify_phone", txtPhone.Text, txtCode.Text).Json(),
                 V.AuthorizationHeader);
         else
             result = await Http.PostAsync<ApiResult>(ApiUri.VCodePhoneCheck,
-                new ct<string, string, string>("modify_phone", txtPhone.Text, txtCode.Text).ToJson(),
+                new PhoneCodeRequest("modify_phone", txtPhone.Text, txtCode.Text).Json(),
                 V.AuthorizationHeader);
 
         if (!result.IsSuccess)
@@ -238,7 +238,7 @@ public partial class UpdatePhone2 : Page
         }
 
         result = (await Http.PostAsync(ApiUri.UserNotify,
-            new cv<string, string>(txtPhone.Text, "phone").ToJson(), V.AuthorizationHeader)).Json<ApiResult>();
+            new UserFieldRequest(txtPhone.Text, "phone").Json(), V.AuthorizationHeader)).Json<ApiResult>();
 
         if (result?.IsSuccess != true)
         {

@@ -373,7 +373,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 window?.Dispatcher.Invoke(window.Close);
             }
 
-            var response = await Http.PostAsync(ApiUri.ChangePhone, new bi<long, string, string, string>(vm.Phone.id, "", "", "").Json(), V.AuthorizationHeader);
+            var response = await Http.PostAsync(ApiUri.ChangePhone, new ChangePhoneRequest(vm.Phone.id, "", "", "").Json(), V.AuthorizationHeader);
             var rest = response.Json<ApiResult>();
             if (rest?.IsSuccess == true)
             {
