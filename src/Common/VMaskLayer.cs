@@ -19,7 +19,7 @@ namespace ZalveLix.Common
 
         static VMaskLayer()
         {
-            VMaskLayers = SR<Dictionary<string, VMaskLayer>>.Instance;
+            VMaskLayers = Singleton<Dictionary<string, VMaskLayer>>.Instance;
         }
         public static void Show(string id, UIElement visual, UIElement content, Action<object>? closed = null)
         {

@@ -3,7 +3,7 @@ namespace ZalveLix.Common
     /// <summary>
     /// One shared instance of T.
     /// </summary>
-    public static class SR<T> where T : new()
+    public static class Singleton<T> where T : new()
     {
         public static T Instance { get; } = new();
     }
