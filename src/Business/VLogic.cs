@@ -21,7 +21,7 @@ namespace ZalveLix.Business
 
         public static Task<ApiResult<UserInfoModel>?> GetUserInfo() => Get<UserInfoModel>("/api/user/info");
 
-        public static async Task<DateTime> GetServerSystemTime2()
+        public static async Task<DateTime> GetServerSystemTime()
         {
             var res = await Get<string>("/api/system/time");
             return DateTime.TryParse(res?.As(), out var time) ? time : DateTime.Now;

@@ -37,6 +37,6 @@ namespace ZalveLix.Foundation
         /// <summary>
         /// Drops every kept image.
         /// </summary>
-        public static void RemoveHttps() => cache.Clear();
+        public static void ClearCache() => cache.Clear();
     }
 }

@@ -29,8 +29,6 @@ namespace ZalveLix.Foundation
 
         public static Task InsertAsync(object row) => Task.Run(() => Insert(row));
 
-        public static void InsertNew(object row) => Insert(row);
-
         public static T? Select<T, TKey>(TKey primaryKey) where T : new() => Db.Find<T>(primaryKey);
     }
 }

@@ -48,7 +48,7 @@ namespace ZalveLix.ViewModels
         /// <summary>
         /// Sync display: the clipboard window counts the synchronized tiles.
         /// </summary>
-        public void Synchronized2()
+        public void Synchronized()
         {
             ClipboardViewModel!.SyncOpDeviceCount =
                 MultiWinMonitorViewModel.Self?.OrderPhoneSelectedList().Count(x => x.IsSynchronize) ?? 1;
@@ -73,7 +73,7 @@ namespace ZalveLix.ViewModels
                 window.Height = data.Height;
             }
             window.ViewModel!.IsSynchronize = sync;
-            if (sync) window.ViewModel.Synchronized2();
+            if (sync) window.ViewModel.Synchronized();
         }
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// <summary>
         /// Saves the phone's screenshot into %TEMP%/cutscreen.
         /// </summary>
-        public async Task ShortCat()
+        public async Task Screenshot()
         {
             var dir = Path.Combine(Path.GetTempPath(), "cutscreen");
             Directory.CreateDirectory(dir);

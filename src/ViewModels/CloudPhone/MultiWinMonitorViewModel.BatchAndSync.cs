@@ -146,20 +146,20 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Each call waits on the semaphore one, so status updates for different phones are handled one
+    /// Each call waits on statusLock, so status updates for different phones are handled one
     /// at a time. The finally block always releases it, including on the early returns.
     /// </summary>
     public async void PhoneBusinessStatus(long id, int operateStatus, int businessStatus)
     {
         try
         {
-            await one.WaitAsync().ConfigureAwait(false);
+            await statusLock.WaitAsync().ConfigureAwait(false);
             if (phoneItemMap?.TryGetValue(id, out var vm) == true)
             {
                 // operateStatus -1 with businessStatus 11 or 12 means a swap is in progress or the
                 // device has failed. The tile stays in the waiting state, and no refresh is done.
-                var isOne = operateStatus == -1 && businessStatus is 11 or 12;
-                if (isOne)
+                var isChangingOrFaulty = operateStatus == -1 && businessStatus is 11 or 12;
+                if (isChangingOrFaulty)
                 {
                     vm.MountState = 1;
                     vm.PhoneVM.IsWaiting = true;
@@ -204,7 +204,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         }
         finally
         {
-            one.Release();
+            statusLock.Release();
         }
     }
 
@@ -485,7 +485,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                     if (win is VMediaChannelView view)
                     {
                         view.ViewModel.IsSynchronize = true;
-                        view.ViewModel.Synchronized2();
+                        view.ViewModel.Synchronized();
                         MainMediaSyncVM = view.ViewModel;
                         // A window that was already open starts with command sending paused.
                         MainMediaSyncVM.SetPauseSendControl(true);

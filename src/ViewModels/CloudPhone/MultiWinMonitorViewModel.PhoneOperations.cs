@@ -812,14 +812,14 @@ namespace ZalveLix.ViewModels.CloudPhone
             }
 
 
-            // Screenshots run in parallel. The success toast appears only after every ShortCat has
+            // Screenshots run in parallel. The success toast appears only after every Screenshot has
             // finished, and an exception from any of them skips the rest of the method.
             await Parallel
                 .ForEachAsync(
                     PhoneSelectedList.Values.ToList(),
                     async (x, token) =>
                     {
-                        await x.ShortCat();
+                        await x.Screenshot();
                     });
 
             VToastBox.ShowSuccess("截图成功");

@@ -99,7 +99,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             PhoneGroupList = [];
             groupItemMap = [];
             phoneItemMap = null;
-            HttpImage.RemoveHttps();
+            HttpImage.ClearCache();
             GC.Collect(2, GCCollectionMode.Optimized);
         }
         /// <summary>
@@ -116,7 +116,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 // count reflects the overdue flags set by the previous pass.
                 GetPhoneStatusCount();
                 await Task.Delay(_5min);
-                V.ServerTime = await VLogic.GetServerSystemTime2();
+                V.ServerTime = await VLogic.GetServerSystemTime();
                 foreach (var item in PhoneItemList)
                 {
                     // An unparseable exceptTime is skipped entirely. Overdue is only ever set to
@@ -429,7 +429,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             foreach (MachineMonitorItemViewModel vm in PhoneMonitorItemView)
                 vm.IsSelectedMode = BatchModeChecked;
         }
-        public void NChecked()
+        public void InvertSelection()
         {
             AllItemSelectedChange = true;
             foreach (MachineMonitorItemViewModel vm in PhoneMonitorItemView)
@@ -483,7 +483,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         {
             IsNoTipsPopup = false;
             V.UserOptions.MultiWinSelectModeNoTips = true;
-            VSQLite.InsertNew(V.UserOptions);
+            VSQLite.Insert(V.UserOptions);
         }
         /// <summary>
         /// 框选活动开始

@@ -533,7 +533,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// <summary>
         /// 异步信号量（用于控制数据加载的并发访问）
         /// </summary>
-        SemaphoreSlim one = new SemaphoreSlim(1);
+        SemaphoreSlim statusLock = new SemaphoreSlim(1);
 
         private ConcurrentDictionary<string, ConnectionState> newConnectionStates = new();
         #endregion

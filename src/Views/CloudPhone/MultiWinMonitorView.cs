@@ -167,7 +167,7 @@ namespace ZalveLix.Views.CloudPhone
         private void BatchMode_Click(object sender, RoutedEventArgs e) => ViewModel.PhoneItemBatchMode();
         private void NoTips_Click(object sender, RoutedEventArgs e) => ViewModel.NoTips();
         private void SelectAll_Click(object sender, RoutedEventArgs e) => ViewModel.AllItemSelectedState();
-        private void Invert_Click(object sender, RoutedEventArgs e) => ViewModel.NChecked();
+        private void Invert_Click(object sender, RoutedEventArgs e) => ViewModel.InvertSelection();
         private void Multi_Click(object sender, RoutedEventArgs e) => ViewModel.OpenMulti();
         private void MultiChoice_Click(object sender, RoutedEventArgs e) => ViewModel.MultiSelect(int.Parse(TagOf(sender)));
         private void Refresh_Click(object sender, RoutedEventArgs e) => ViewModel.Refresh();
