@@ -83,9 +83,9 @@ namespace ZalveLix.ViewModels.CloudPhone
                     {
                         // The indexer throws when the device's groupId has no entry in
                         // groupItemMap, so every incoming groupId must already be mapped.
-                        var hasGroup = groupItemMap[x.groupId];
-                        hasGroup.Source ??= new List<PhoneItemViewModel>();
-                        hasGroup.Source.Add(vm);
+                        var groupVM = groupItemMap[x.groupId];
+                        groupVM.Source ??= new List<PhoneItemViewModel>();
+                        groupVM.Source.Add(vm);
                     }
 
                     if (phoneItemMap is not null &&
@@ -113,9 +113,9 @@ namespace ZalveLix.ViewModels.CloudPhone
 
             // Group items whose id no device references any more are removed, so an empty list
             // removes every group item.
-            var dic = list.Select(x => x.groupId).Distinct().ToHashSet();
+            var usedGroupIds = list.Select(x => x.groupId).Distinct().ToHashSet();
 
-            foreach (var item in PhoneGroupList.Where(item => !dic.Contains(item.GroupId)).ToList())
+            foreach (var item in PhoneGroupList.Where(item => !usedGroupIds.Contains(item.GroupId)).ToList())
             {
                 PhoneGroupList.Remove(item);
                 groupItemMap.Remove(item.GroupId);
@@ -130,9 +130,9 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// Same reconciliation as SetPhoneList, but the device set and per-group order come from
         /// the server's order data.
         /// </summary>
-        public void SetOrderPhoneMonitoringList(List<GroupOrderData> l)
+        public void SetOrderPhoneMonitoringList(List<GroupOrderData> orderList)
         {
-            var ids = l.SelectMany(x => x.PhoneList).Select(x => x.Phone.id).ToHashSet();
+            var ids = orderList.SelectMany(x => x.PhoneList).Select(x => x.Phone.id).ToHashSet();
 
             var allDic = RawVMList.ToImmutableDictionary(x => x.Phone.id);
 
@@ -141,7 +141,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 RawVMList.Remove(item);
             }
 
-            foreach (var orderData in l)
+            foreach (var orderData in orderList)
             {
                 // First throws if the order data names a group that PhoneGroupList does not contain.
                 var g = PhoneGroupList.First(g => g.GroupId == orderData.GroupId);
@@ -183,13 +183,13 @@ namespace ZalveLix.ViewModels.CloudPhone
                     }
                     else
                     {
-                        var hasGroup = groupItemMap[x.Phone.groupId];
-                        hasGroup.Source ??= new List<PhoneItemViewModel>();
+                        var groupVM = groupItemMap[x.Phone.groupId];
+                        groupVM.Source ??= new List<PhoneItemViewModel>();
                         // Remove then Insert keeps vm from appearing twice; Insert throws if Order
                         // exceeds the current Source count, so entries should arrive in ascending
                         // order.
-                        hasGroup.Source.Remove(vm);
-                        hasGroup.Source.Insert(x.Order, vm);
+                        groupVM.Source.Remove(vm);
+                        groupVM.Source.Insert(x.Order, vm);
                     }
 
                     if (phoneItemMap is not null &&
@@ -207,10 +207,10 @@ namespace ZalveLix.ViewModels.CloudPhone
                 }
             }
 
-            var dic = l.Select(x => x.GroupId)
+            var orderedGroupIds = orderList.Select(x => x.GroupId)
                        .ToHashSet();
 
-            foreach (var item in PhoneGroupList.Where(item => !dic.Contains(item.GroupId)).ToList())
+            foreach (var item in PhoneGroupList.Where(item => !orderedGroupIds.Contains(item.GroupId)).ToList())
             {
                 PhoneGroupList.Remove(item);
                 groupItemMap.Remove(item.GroupId);
@@ -301,13 +301,13 @@ namespace ZalveLix.ViewModels.CloudPhone
         }
 
         /// <summary>
-        /// m other than 0 skips the batch-mode and two-device checks, letting callers toggle sync
+        /// mode other than 0 skips the batch-mode and two-device checks, letting callers toggle sync
         /// without those prompts.
         /// </summary>
-        public async void MultiControlStart(int m = 0)
+        public async void MultiControlStart(int mode = 0)
         {
             if (!BatchModeChecked &&
-                m == 0)
+                mode == 0)
             {
                 var res = VMessageDialogViewModel.ShowDialog("提示", "未选择设备是否切换到选择模式选择设备");
                 if (res is true)
@@ -325,7 +325,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             var list = OrderPhoneSelectedList();
 
             // Sync needs at least two selected devices: one master and one or more followers.
-            if (list.Count <= 1 && m == 0)
+            if (list.Count <= 1 && mode == 0)
             {
                 VMessageDialogViewModel.ShowDialog("提示", "选中两台以上的设备才能进行同步操作");
                 return;
@@ -400,13 +400,13 @@ namespace ZalveLix.ViewModels.CloudPhone
 
                     if (V.OpenedWindows.TryGetValue(MainMonitorSyncVM.PhoneVM.Phone.id, out var win))
                     {
-                        var dVM = (VMediaChannelView)win;
-                        dVM.Dispatcher.Invoke(() =>
+                        var view = (VMediaChannelView)win;
+                        view.Dispatcher.Invoke(() =>
                         {
-                            if (dVM.ViewModel is not null)
+                            if (view.ViewModel is not null)
                             {
-                                dVM.ViewModel.IsSynchronize = false;
-                                dVM.ViewModel.SetPauseSendControl(false);
+                                view.ViewModel.IsSynchronize = false;
+                                view.ViewModel.SetPauseSendControl(false);
                             }
                         });
                     } 
@@ -428,8 +428,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 // The server call happens only when sync is being turned on; the turn-off branch
                 // returned above.
                 var result = await VLogic.MultiControlStart(list.Select(x => x.PhoneVM.Phone.userCardId).ToList());
-                var flag = result?.IsSuccess is true;
-                if (!flag)
+                if (result?.IsSuccess is not true)
                 {
                     Log.Error("MultiControlStart Fail：{0}", result?.msg ?? "");
                     return;
