@@ -63,7 +63,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             // monitor view's sort descriptions change below.
             ReLoadRawVMListData();
 
-            // 【切换2：刷新视图】
+            // 刷新视图
             await Task.Delay(10);
             // Each monitor item is hidden, then re-sorted, then shown again around a Refresh, so
             // the view re-lays out in the new order instead of reusing the old positions.
@@ -485,8 +485,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             this.MovePhoneList.Clear();
             this.MovePhoneList.Add(vm.Phone);
 
-            // Popup offsets for the single-device menu; the batch menu at 462 uses its own
-            // offsets.
+            // Popup offsets for the single-device menu; the batch menu uses its own offsets.
             this.GroupHorizontalOffset = 155.0;
             this.GroupVerticalOffset = 34.0;
 

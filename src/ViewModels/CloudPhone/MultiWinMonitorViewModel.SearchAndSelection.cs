@@ -74,7 +74,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                     IsCreateTimeDesc = true;
                     break;
             }
-            (double viewWidth, double viewHeight, int bitmapWidth, double itemWidth, double itemHeight, double bottomHeight) = GetItemViewSize(ItemViewSizeMode);
+            var (viewWidth, viewHeight, _, _, _, _) = GetItemViewSize(ItemViewSizeMode);
             VirItemWidth = viewWidth;
             VirItemHeight = viewHeight;
             // The raw list is loaded before the groups, and the time loop starts last. It is not
@@ -107,7 +107,6 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// </summary>
         public async void LoopPhoneTime()
         {
-            TimeSpan _5min = TimeSpan.FromMinutes(5);
             // The condition is checked only at the top of each pass. A pass already waiting
             // finishes its delay and update before the loop exits.
             while (View?.IsLoaded == true)
@@ -115,7 +114,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 // Counts are taken before the wait. The first count is immediate, and each later
                 // count reflects the overdue flags set by the previous pass.
                 GetPhoneStatusCount();
-                await Task.Delay(_5min);
+                await Task.Delay(TimeSpan.FromMinutes(5));
                 V.ServerTime = await VLogic.GetServerSystemTime();
                 foreach (var item in PhoneItemList)
                 {
@@ -441,7 +440,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             // Count - 1 leaves out the new-added item. No selection gives false, all gives true,
             // and some gives null.
             AllItemSelected = PhoneSelectedList.Count > 0 ? PhoneSelectedList.Count == PhoneMonitorItemView.Count - 1 ? true
-                  : (bool?)null : false;
+                  : null : false;
             AllItemSelectedChange = false;
         }
         public void AllItemSelectedState()
@@ -475,7 +474,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 VDialogPageView.ShowDialog(new MultiSelectCountView());
                 return;
             }
-            PhoneItemList.Skip(count).ToList().ForEach(x => { x.Selected = false; return; });
+            PhoneItemList.Skip(count).ToList().ForEach(x => x.Selected = false);
             foreach (MachineMonitorItemViewModel vm in PhoneItemList.Take(count))
                 vm.Selected = true;
         }

@@ -170,7 +170,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                   _ => (Width: 200, Height: 356, Radius: 12, TipSize: 40,   SpecSize: 30, ScreenshotSize: 160),//竖屏
             };
             // Integer literals are widened to double for the returned sizes.
-            return ((double)size.Width, (double)size.Height, size.Radius, (double)size.TipSize, (double)size.SpecSize, (double)size.ScreenshotSize);
+            return size;
         }
         #endregion
     }

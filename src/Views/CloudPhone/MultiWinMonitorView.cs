@@ -22,7 +22,7 @@ namespace ZalveLix.Views.CloudPhone
             // RemoveHandler on unload.
             leftDownHandler = MainGrid_MouseLeftButtonDown;
 
-            lefUpHandler = MainGrid_MouseLeftButtonUp;
+            leftUpHandler = MainGrid_MouseLeftButtonUp;
 
             moveHandler = MainGrid_MouseMove;
 
@@ -31,7 +31,7 @@ namespace ZalveLix.Views.CloudPhone
 
         MouseButtonEventHandler leftDownHandler;
 
-        MouseButtonEventHandler lefUpHandler;
+        MouseButtonEventHandler leftUpHandler;
 
         MouseEventHandler moveHandler;
 
@@ -72,7 +72,7 @@ namespace ZalveLix.Views.CloudPhone
             // handledEventsToo is true so mouse events already handled by child controls still
             // reach the selection logic.
             MainGrid.AddHandler(UIElement.MouseLeftButtonDownEvent, leftDownHandler, true);
-            MainGrid.AddHandler(UIElement.MouseLeftButtonUpEvent, lefUpHandler, true);
+            MainGrid.AddHandler(UIElement.MouseLeftButtonUpEvent, leftUpHandler, true);
             MainGrid.AddHandler(UIElement.MouseMoveEvent, moveHandler, true);
             MainGrid.AddHandler(UIElement.MouseLeaveEvent, leaveHandler, true);
 
@@ -95,7 +95,7 @@ namespace ZalveLix.Views.CloudPhone
             // Without these removals the grid keeps the handlers after unload, and reloading the
             // view would add a second set.
             MainGrid.RemoveHandler(UIElement.MouseLeftButtonDownEvent, leftDownHandler);
-            MainGrid.RemoveHandler(UIElement.MouseLeftButtonUpEvent, lefUpHandler);
+            MainGrid.RemoveHandler(UIElement.MouseLeftButtonUpEvent, leftUpHandler);
             MainGrid.RemoveHandler(UIElement.MouseMoveEvent, moveHandler);
             MainGrid.RemoveHandler(UIElement.MouseLeaveEvent, leaveHandler);
             ViewModel?.Unloaded();
@@ -110,8 +110,7 @@ namespace ZalveLix.Views.CloudPhone
         {
             // At the bottom of the scroll, the next page loads only while the view model reports
             // more pages.
-            bool b = V.IsBootomScrollView((ScrollViewer)sender);
-            if (b)
+            if (V.IsBootomScrollView((ScrollViewer)sender))
             {
                 ViewModel = (MultiWinMonitorViewModel)this.DataContext;
                 if (!ViewModel.RawVMListHasNext) return;
@@ -121,9 +120,7 @@ namespace ZalveLix.Views.CloudPhone
 
         private void SearchPhoneList_ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            bool b = V.IsBootomScrollView((ScrollViewer)sender);
-
-            if (b)
+            if (V.IsBootomScrollView((ScrollViewer)sender))
             {
                 ViewModel = (MultiWinMonitorViewModel)this.DataContext;
                 if (!ViewModel.SearchVMListHasNext) return;
