@@ -87,7 +87,7 @@ public partial class UpdatePhone2 : Page
     {
         txtPhone.BorderBrush = "#DCDCDC".Brush();
         txtCode.BorderBrush = "#DCDCDC".Brush();
-        if (!CheckPhone1())
+        if (!IsPhoneComplete())
         {
             btnVCode.IsEnabled = false;
             return;
@@ -145,13 +145,13 @@ public partial class UpdatePhone2 : Page
     private void txtEmail_TextChanged(object sender, TextChangedEventArgs e)
     {
         ClearVisibility(txtPhone, true);
-        // Computed before the error labels are reset; a failing CheckPhone2 message overrides an
+        // Computed before the error labels are reset; a failing IsPhoneChanged message overrides an
         // incomplete-number message because it is written second.
-        var pass = CheckPhone1() && CheckPhone2();
+        var pass = IsPhoneComplete() && IsPhoneChanged();
 
         xError1.Visibility = Visibility.Collapsed;
         txtPhone.BorderBrush = "#DCDCDC".Brush();
-        if (!CheckPhone1())
+        if (!IsPhoneComplete())
         {
             xError1.Visibility = Visibility.Visible;
             xError1.Content = "手机号输入不完整";
@@ -159,7 +159,7 @@ public partial class UpdatePhone2 : Page
             txtPhone.BorderBrush = "#F04646".Brush();
         }
 
-        if (!CheckPhone2())
+        if (!IsPhoneChanged())
         {
             xError1.Visibility = Visibility.Visible;
             xError1.Content = "新的手机号和当前绑定手机号一致";
@@ -182,12 +182,12 @@ public partial class UpdatePhone2 : Page
         UpdateLoginButton();
     }
 
-    private bool CheckPhone2()
+    private bool IsPhoneChanged()
     {
         return txtPhone.Text != V.User.phoneNumber;
     }
 
-    private bool CheckPhone1()
+    private bool IsPhoneComplete()
     {
         return txtPhone.Text.IsPhone();
     }
@@ -200,7 +200,7 @@ public partial class UpdatePhone2 : Page
 
     private void UpdateLoginButton()
     {
-        if (CheckPhone1() && CheckPhone2() && CheckCode())
+        if (IsPhoneComplete() && IsPhoneChanged() && CheckCode())
         {
             xError1.Visibility = Visibility.Collapsed;
             xError2.Visibility = Visibility.Collapsed;
@@ -262,7 +262,7 @@ public partial class UpdatePhone2 : Page
     private void Image_MouseLeftButtonDown_2(object sender, MouseButtonEventArgs e)
     {
         var img = (Image)sender;
-        if (img.Tag is TextBox) ((TextBox)img.Tag).Text = "";
+        if (img.Tag is TextBox textBox) textBox.Text = "";
     }
 
     /// <summary>
@@ -271,12 +271,11 @@ public partial class UpdatePhone2 : Page
     /// </summary>
     private void ClearVisibility(Control sender, bool Vis)
     {
-        var txt = sender;
-        var no = 0;
-        if (txt is TextBox)
-            no = ((TextBox)txt).Text.Length;
-        var img = (Image)txt.Tag;
-        if (no > 0 & Vis)
+        var length = 0;
+        if (sender is TextBox textBox)
+            length = textBox.Text.Length;
+        var img = (Image)sender.Tag;
+        if (length > 0 & Vis)
             img.Visibility = Visibility.Visible;
         else
             img.Visibility = Visibility.Hidden;
