@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
+using CommunityToolkit.Mvvm.Input;
 using ZalveLix.Models;
 using ZalveLix.Views;
 
@@ -20,7 +21,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 
         public CloudPhoneTimeExpiredViewModel(CloudPhoneModel phoneObj)
         {
-            TimeExpiredCommand = (RelayCommand)new Action(async() =>
+            TimeExpiredCommand = new RelayCommand(async() =>
             {
                 // Must be set before ToBuy so the buy view's Loaded opens the renewal tab.
                 BuyViewModel.ToPage = 1;
@@ -29,7 +30,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 // Runs after the window is closed; the id is sent as userCardId.
                 await Http.GetAsync($"{ApiUri.DownlineTime}?userCardId={phoneObj.id}", V.AuthorizationHeader);
             });
-            CloseWindowCommand = (RelayCommand)new Action(() =>
+            CloseWindowCommand = new RelayCommand(() =>
             {
                 Window.Close();
             });
