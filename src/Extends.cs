@@ -17,7 +17,7 @@ namespace ZalveLix
 
         public static bool IsNumber(this string s) => Regex.IsMatch(s ?? "", "^[0-9]+$");
 
-        public static ObservableCollection<T> AddRange<T>(this IEnumerable<T> src) => new(src);
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> src) => new(src);
 
         public static void ForEach<T>(this IEnumerable<T> src, Action<T> a)
         {

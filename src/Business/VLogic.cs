@@ -68,7 +68,7 @@ namespace ZalveLix.Business
 
         public static Task<ApiResult<List<string>>?> GetPhoneBrandList() => Get<List<string>>("/api/phone/brands");
 
-        public static Task<ApiResult<object>?> SetPhoneParameter(PhoneParameterModel m) => Post("/api/phone/parameter", m);
+        public static Task<ApiResult<object>?> SetPhoneParameter(PhoneParameterModel parameter) => Post("/api/phone/parameter", parameter);
 
         public static Task<ApiResult<object>?> AuthorizePhone(long id, string account, int days) => Post("/api/phone/authorize", new { id, account, days });
 

@@ -8,7 +8,7 @@ namespace ZalveLix.ViewModels.CloudPhone
     /// </summary>
     public partial class AppPackageViewModel : ViewModelBase
     {
-        public AppPackageViewModel(AppPackageModel m) => AppPackage = m;
+        public AppPackageViewModel(AppPackageModel appPackage) => AppPackage = appPackage;
 
         public AppPackageModel AppPackage { get; }
 

@@ -104,12 +104,12 @@ namespace ZalveLix.ViewModels.CloudPhone
             }
             if(string.IsNullOrWhiteSpace(SearchText))
             {
-                AppList = apps.Select(x => new AppPackageViewModel(x)).AddRange();
+                AppList = apps.Select(x => new AppPackageViewModel(x)).ToObservableCollection();
             }
             else
             {
                 // Case-sensitive substring match on the app name, over the last list received.
-                AppList = apps.Where(x => x.AppName.Contains(SearchText)).Select(x => new AppPackageViewModel(x)).AddRange();
+                AppList = apps.Where(x => x.AppName.Contains(SearchText)).Select(x => new AppPackageViewModel(x)).ToObservableCollection();
             }
             if(AppList.Count == 0)
             {
@@ -244,7 +244,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 // Replaces the full list, so a search filter in effect is dropped until Search
                 // runs again.
                 apps = text.As<List<AppPackageModel>>("data");
-                AppList = apps.Select(x => new AppPackageViewModel(x)).AddRange();
+                AppList = apps.Select(x => new AppPackageViewModel(x)).ToObservableCollection();
                 if (AppList.Count == 0)
                 {
                     IsNoneVisibility = Visibility.Visible;

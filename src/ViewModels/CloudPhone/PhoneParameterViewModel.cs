@@ -18,7 +18,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         [ObservableProperty]
         private string brand = "";
 
-        public PhoneParameterModel m { get; } = new();
+        public PhoneParameterModel Change { get; } = new();
 
         [ObservableProperty]
         private List<string> brandList = [];
@@ -39,8 +39,8 @@ namespace ZalveLix.ViewModels.CloudPhone
 
         public async void Ok()
         {
-            m.userCardId = userCardId;
-            var res = await VLogic.SetPhoneParameter(m);
+            Change.userCardId = userCardId;
+            var res = await VLogic.SetPhoneParameter(Change);
             if (res?.IsSuccess == true)
             {
                 VToastBox.ShowSuccess("修改成功");

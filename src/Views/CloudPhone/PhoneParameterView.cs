@@ -32,8 +32,8 @@ namespace ZalveLix.Views.CloudPhone
             ViewModel.Brand = str;
             // Brand is set on both the view model and its model object before Ok, together with
             // execute type 4.
-            ViewModel.m.brand = str;
-            ViewModel.m.executeType = 4;
+            ViewModel.Change.brand = str;
+            ViewModel.Change.executeType = 4;
             ViewModel.Ok();
         }
 
