@@ -6,7 +6,7 @@ using System.Net;
 using System.Text.Encodings.Web;
 using CloudServer;
 using Microsoft.AspNetCore.Http.Features;
-using static CloudServer.S;
+using static CloudServer.State;
 
 var builder = WebApplication.CreateBuilder(args);
 if (!args.Any(a => a.StartsWith("--urls"))) builder.WebHost.UseUrls("http://127.0.0.1:5080");
@@ -119,7 +119,7 @@ app.MapPost("/api/user/notify", (HttpContext c, NotifyBody b) =>
     }
 });
 
-app.MapGet("/api/system/time", () => Ok(S.Now));
+app.MapGet("/api/system/time", () => Ok(State.Now));
 
 // ---- Phones ----
 app.MapGet("/api/phone/list", () => { lock (Gate) return Ok(new { diskInfo = Phones.OrderBy(p => p.Id).Select(p => p.Wire()).ToList() }); });
@@ -391,7 +391,7 @@ app.MapPost("/api/transfer", (HttpContext c, TransferBody b) =>
         foreach (var p in list) Phones.Remove(p);
         Transfers.Add(new TransferRecord
         {
-            id = Transfers.Count + 1, targetAccount = target, phones = list.Select(p => p.DiskName).ToList(), ctime = S.Now, Account = Acc(c),
+            id = Transfers.Count + 1, targetAccount = target, phones = list.Select(p => p.DiskName).ToList(), ctime = State.Now, Account = Acc(c),
         });
         return Ok(null, $"已转移{list.Count}台云机");
     }
@@ -433,7 +433,7 @@ app.MapPost("/api/shop/order", (HttpContext c, OrderBody b) =>
         var orderNo = "ZL" + DateTime.Now.ToString("yyyyMMddHHmmss") + Digits(4);
         var order = new Order
         {
-            orderNo = orderNo, name = name, amount = amount, ctime = S.Now,
+            orderNo = orderNo, name = name, amount = amount, ctime = State.Now,
             payUrl = $"{c.Request.Scheme}://{HostOf(c.Request)}/pay/{orderNo}", Account = Acc(c),
         };
         Orders.Add(order);

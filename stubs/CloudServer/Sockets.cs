@@ -57,7 +57,7 @@ public static class Sockets
         Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
     };
 
-    // Guarded by S.Gate like the rest of the state.
+    // Guarded by State.Gate like the rest of the state.
     public static readonly List<Conn> Notify = [];
     public static readonly Dictionary<string, Session> Sessions = [];
 
@@ -68,7 +68,7 @@ public static class Sockets
     {
         var text = Ser(frame);
         List<Conn> to;
-        lock (S.Gate) to = Notify.Where(c => account == null || c.Account == account).ToList();
+        lock (State.Gate) to = Notify.Where(c => account == null || c.Account == account).ToList();
         foreach (var c in to) _ = c.Send(text);
     }
 
@@ -82,16 +82,16 @@ public static class Sockets
     public static void TimedStatus(List<Phone> phones, int status, int operateStatus, Action<Phone>? done = null)
     {
         var ops = new List<(Phone p, int op)>();
-        lock (S.Gate)
+        lock (State.Gate)
             foreach (var p in phones) { p.BusinessStatus = status; ops.Add((p, ++p.Op)); }
         foreach (var p in phones) PushStatus(p.Id, operateStatus, status);
         _ = Task.Run(async () =>
         {
             await Task.Delay(TimeSpan.FromSeconds(10));
             var cleared = new List<long>();
-            lock (S.Gate)
+            lock (State.Gate)
                 foreach (var (p, op) in ops)
-                    if (p.Op == op && S.Phones.Contains(p)) { done?.Invoke(p); p.BusinessStatus = 0; cleared.Add(p.Id); }
+                    if (p.Op == op && State.Phones.Contains(p)) { done?.Invoke(p); p.BusinessStatus = 0; cleared.Add(p.Id); }
             foreach (var id in cleared) PushStatus(id, 0, 0);
         });
     }
@@ -129,18 +129,18 @@ public static class Sockets
     public static async Task NotifySocket(HttpContext ctx)
     {
         string? account;
-        lock (S.Gate) S.Tokens.TryGetValue(ctx.Request.Query["token"].ToString(), out account);
+        lock (State.Gate) State.Tokens.TryGetValue(ctx.Request.Query["token"].ToString(), out account);
         if (!ctx.WebSockets.IsWebSocketRequest || account == null) { ctx.Response.StatusCode = 401; return; }
         var c = new Conn(await ctx.WebSockets.AcceptWebSocketAsync(), account);
-        lock (S.Gate) Notify.Add(c);
+        lock (State.Gate) Notify.Add(c);
         try { await Run(c, _ => Task.CompletedTask); }
-        finally { lock (S.Gate) Notify.Remove(c); }
+        finally { lock (State.Gate) Notify.Remove(c); }
     }
 
     public static async Task PhoneSocket(HttpContext ctx, long userCardId)
     {
         bool known;
-        lock (S.Gate) known = S.ByCard(userCardId) != null;
+        lock (State.Gate) known = State.ByCard(userCardId) != null;
         if (!ctx.WebSockets.IsWebSocketRequest || !known) { ctx.Response.StatusCode = 404; return; }
         var c = new Conn(await ctx.WebSockets.AcceptWebSocketAsync(), card: userCardId);
         await Run(c, async f =>
@@ -149,9 +149,9 @@ public static class Sockets
             string? reply = null;
             if (type == "huntAppList")
             {
-                lock (S.Gate)
+                lock (State.Gate)
                 {
-                    var apps = S.ByCard(userCardId)?.Apps.ToList() ?? [];
+                    var apps = State.ByCard(userCardId)?.Apps.ToList() ?? [];
                     reply = Ser(new { type, taskId = Str(f, "taskId"), data = apps });
                 }
             }
@@ -163,11 +163,11 @@ public static class Sockets
     public static async Task MultiSocket(HttpContext ctx, string sessionId, long userCardId)
     {
         Session? s;
-        lock (S.Gate)
+        lock (State.Gate)
             if (Sessions.TryGetValue(sessionId, out s) && !s.Cards.Contains(userCardId)) s = null;
         if (!ctx.WebSockets.IsWebSocketRequest || s == null) { ctx.Response.StatusCode = 404; return; }
         var c = new Conn(await ctx.WebSockets.AcceptWebSocketAsync(), card: userCardId);
-        lock (S.Gate) s.Conns.Add(c);
+        lock (State.Gate) s.Conns.Add(c);
         try
         {
             await Run(c, async f =>
@@ -179,7 +179,7 @@ public static class Sockets
                 if (reply != null) await c.Send(reply);
             });
         }
-        finally { lock (S.Gate) s.Conns.Remove(c); }
+        finally { lock (State.Gate) s.Conns.Remove(c); }
     }
 
     /// <summary>Applies one command to the phone; gives the reply frame, or null when none is due.</summary>
@@ -189,9 +189,9 @@ public static class Sockets
         var p = Prop(cmd, "params");
         var taskId = Str(cmd, "taskId");
         if (taskId == "") taskId = Str(p, "taskId");
-        lock (S.Gate)
+        lock (State.Gate)
         {
-            var ph = S.ByCard(card);
+            var ph = State.ByCard(card);
             if (ph == null) return null;
             Console.WriteLine($"[fd] {ph.DiskName} ({card}): {type}");
             switch (type)

@@ -1,6 +1,6 @@
 // Stand-in for the cloud-phone backend, its phones, sign-in and billing of ZalveLix; not the real service.
 // State.cs: the in-memory state (users, phones, groups, codes, orders, transfers), seeded at start.
-// Every access goes through S.Gate, since routes, websockets and timers run concurrently.
+// Every access goes through State.Gate, since routes, websockets and timers run concurrently.
 
 namespace CloudServer;
 
@@ -64,17 +64,17 @@ public class Phone
         return new
         {
             id = Id, userCardId = UserCardId, diskName = DiskName, resourceId = ResourceId,
-            groupId = GroupId, groupName = S.Groups.FirstOrDefault(g => g.id == GroupId)?.groupName ?? "",
-            validTime = left, ctime = Created.ToString(S.F), exceptTime = Expires.ToString(S.F), residueTime = left,
+            groupId = GroupId, groupName = State.Groups.FirstOrDefault(g => g.id == GroupId)?.groupName ?? "",
+            validTime = left, ctime = Created.ToString(State.TimeFormat), exceptTime = Expires.ToString(State.TimeFormat), residueTime = left,
             authPhone = AuthPhone, IsTimePhone = false, businessStatus = BusinessStatus, resourceStatus = ResourceStatus,
             sn = Sn, overdue = left <= 0
         };
     }
 }
 
-public static class S
+public static class State
 {
-    public const string F = "yyyy-MM-dd HH:mm:ss";
+    public const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
     public static readonly object Gate = new();
 
     public static readonly Dictionary<string, User> Users = [];
@@ -107,7 +107,7 @@ public static class S
         new("设置", "com.android.settings"), new("文件管理", "com.android.filemanager"),
     ];
 
-    static S()
+    static State()
     {
         // (name, group, days left, resourceStatus, authPhone)
         (string, int, double, int, string)[] seed =
@@ -135,7 +135,7 @@ public static class S
     public static string NewResourceId() => "RES" + Hex(6);
     public static string NewSn() => "SN" + Hex(10);
     public static string NewImei() => "86" + Digits(13);
-    public static string Now => DateTime.Now.ToString(F);
+    public static string Now => DateTime.Now.ToString(TimeFormat);
 
     public static Phone? ById(long id) => Phones.FirstOrDefault(p => p.Id == id);
     public static Phone? ByCard(long card) => Phones.FirstOrDefault(p => p.UserCardId == card);
