@@ -149,8 +149,8 @@ namespace ZalveLix.Views.CloudPhone
 
         // toolbar
         private void ExpandGroupPanel_Click(object sender, RoutedEventArgs e) => ViewModel.ExpandGroupPanel();
-        private void ModeAll_Click(object sender, RoutedEventArgs e) => ViewModel.ShowItems("AllView");
-        private void ModeGroup_Click(object sender, RoutedEventArgs e) => ViewModel.ShowItems("GroupView");
+        private void ModeAll_Click(object sender, RoutedEventArgs e) => ViewModel.ShowItems(nameof(MonitorViewMode.AllView));
+        private void ModeGroup_Click(object sender, RoutedEventArgs e) => ViewModel.ShowItems(nameof(MonitorViewMode.GroupView));
         private void MultipleSearch_Click(object sender, RoutedEventArgs e) => ViewModel.OpenMultipleSearchWindow();
         private void Fault_Click(object sender, RoutedEventArgs e) => ViewModel.AllFaultSelectedState();
         private void Maintain_Click(object sender, RoutedEventArgs e) => ViewModel.AllMaintainState();
